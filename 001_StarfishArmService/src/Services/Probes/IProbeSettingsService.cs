@@ -1,0 +1,8 @@
+namespace Starfish.Arm.Service.Services.Probes
+{
+    public interface IProbeSettingsService
+    {
+        ProbeSettings LoadFromDisk();
+        void SaveToDisk(ProbeSettings list);
+    }
+}
