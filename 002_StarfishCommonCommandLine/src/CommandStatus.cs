@@ -1,0 +1,9 @@
+namespace Starfish.Common.CommandLine
+{
+    public enum CommandStatus
+    {
+        Success,
+        Warning,
+        Failure
+    }
+}
