@@ -1,0 +1,7 @@
+namespace Starfish.Common.Messages
+{
+    public class ArmHeartbeatMessage
+    {
+        public string MachineName { get; set; } = MachineInfo.GetFqdn();
+    }
+}

@@ -1,0 +1,6 @@
+namespace Starfish.Common.Probes.Drive
+{
+    public class DriveProbeConfiguration : ProbeConfiguration
+    {
+    }
+}

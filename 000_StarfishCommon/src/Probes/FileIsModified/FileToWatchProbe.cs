@@ -1,0 +1,7 @@
+namespace Starfish.Common.Probes.FileIsModified
+{
+    public class FileToWatchProbe
+    {
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Starfish.Common.Probes.Memory
+{
+    public class MemoryProbeConfiguration : ProbeConfiguration
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Starfish.Common.Probes.Process
+{
+    public class ProcessProbeConfiguration : ProbeConfiguration
+    {
+    }
+}

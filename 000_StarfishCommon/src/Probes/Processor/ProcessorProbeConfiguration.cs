@@ -1,0 +1,6 @@
+namespace Starfish.Common.Probes.Processor
+{
+    public class ProcessorProbeConfiguration : ProbeConfiguration
+    {
+    }
+}

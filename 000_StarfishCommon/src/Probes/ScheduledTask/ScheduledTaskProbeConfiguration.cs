@@ -1,0 +1,6 @@
+namespace Starfish.Common.Probes.ScheduledTask
+{
+    public class ScheduledTaskProbeConfiguration : ProbeConfiguration
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Starfish.Common.Probes.WindowsService
+{
+    public class WindowsServiceProbeConfiguration : ProbeConfiguration
+    {
+    }
+}
