@@ -3,7 +3,6 @@ using log4net;
 using Microsoft.Owin.Hosting;
 using Starfish.Common;
 using Starfish.Common.CommandLine;
-using Starfish.Monitor.Service.Runtime;
 using Starfish.Monitor.Service.Services.Alarms;
 using Starfish.Monitor.Service.Services.Arms;
 using Starfish.Monitor.Service.Services.Messages;

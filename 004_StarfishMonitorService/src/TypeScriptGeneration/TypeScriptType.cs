@@ -1,5 +1,3 @@
-using TypeLite;
-
 namespace Starfish.Monitor.Service.TypeScriptGeneration
 {
     /// <summary>
@@ -17,11 +15,16 @@ namespace Starfish.Monitor.Service.TypeScriptGeneration
     }
 
     /// <summary>
-    /// Members carry no explicit values, so reordering or inserting them shifts the numbers of
-    /// those below.
+    /// TypeScript types used when exporting C# types.
     /// </summary>
     public enum TypeScriptType
     {
+        String,
+        Number,
+        Date,
+        Bool,
+        Any,
+        StringArray,
         Ignore,
         NoTypeScriptEnum,
         MediaId,
