@@ -14,7 +14,7 @@ namespace Starfish.Arm.Service.Services.Probes.Topic
         {
             foreach (var toTest in Configuration.Topics)
             {
-                var lastCheck = settings.Url.LastCheck[toTest.FullName];
+                var lastCheck = settings.TopicSubscription.LastCheck[toTest.FullName];
                 if ((Clock.UtcNow - (lastCheck ?? DateTime.MinValue)) <= toTest.Interval)
                 {
                     continue;
@@ -22,7 +22,7 @@ namespace Starfish.Arm.Service.Services.Probes.Topic
 
                 yield return Test(toTest);
 
-                settings.Url.LastCheck[toTest.FullName] = Clock.UtcNow;
+                settings.TopicSubscription.LastCheck[toTest.FullName] = Clock.UtcNow;
             }
         }
 
