@@ -8,7 +8,7 @@ namespace Starfish.Common.Infrastructure
     /// </summary>
     public static class Argument
     {
-        public static void IsNotNull<T>(Expression<Func<T>> argument) where T : class
+        public static void IsNotNull<T>(Expression<Func<T>> argument)
         {
             if (argument.Compile()() == null)
             {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Autofac;
+using Starfish.Common;
 using Starfish.Common.Infrastructure;
 using Starfish.Common.Probes;
 using Starfish.Communication.Messages;
