@@ -29,7 +29,7 @@ namespace Starfish.Monitor.Service.DB
 
             _config.Folders.MakeSureAppDataExists();
 
-            Database.SetInitializer(new System.Data.Entity.MigrateDatabaseToLatestVersion<StarfishDbContext, StarfishMigrationsConfiguration>());
+            Database.SetInitializer(new System.Data.Entity.MigrateDatabaseToLatestVersion<StarfishDbContext, StarfishMigrationsConfiguration>(useSuppliedContext: true));
 
             using (var context = _cf.GetContext())
             {
