@@ -1,5 +1,6 @@
 // Stands in for Microsoft.Owin.Diagnostics (UseErrorPage): an exception from the rest of the pipeline becomes a 500 page showing it.
 using System;
+using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
@@ -21,7 +22,10 @@ namespace Microsoft.Owin.Diagnostics
             catch (Exception ex)
             {
                 var response = context.Response;
-                if (response.Body.CanSeek)
+                // What was written before the failure goes; a body closed by the failing middleware is replaced.
+                if (!response.Body.CanWrite)
+                    response.Body = new MemoryStream();
+                else if (response.Body.CanSeek)
                     response.Body.SetLength(0);
                 response.StatusCode = 500;
                 response.ReasonPhrase = "Internal Server Error";

@@ -113,12 +113,12 @@ namespace Microsoft.Owin.Hosting
                 catch (Exception ex)
                 {
                     _log.Error($"{req.HttpMethod} {req.Url} failed.", ex);
-                    context = new OwinContext(request, new OwinResponse { StatusCode = 500, Body = buffer = new MemoryStream() });
+                    context = new OwinContext(request, new OwinResponse { StatusCode = 500, Body = new MemoryStream() });
                 }
 
                 // The body was kept in memory (ToArray still works once a middleware closed it): headers go first.
                 var response = context.Response;
-                var body = buffer.ToArray();
+                var body = (response.Body as MemoryStream ?? buffer).ToArray();
                 resp.StatusCode = response.StatusCode;
                 if (response.ReasonPhrase != null)
                     resp.StatusDescription = response.ReasonPhrase;
