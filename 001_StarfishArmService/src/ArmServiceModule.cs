@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using Autofac;
 using Starfish.Arm.Service.Services.Bus;
 using Starfish.Arm.Service.Services.Messages;
@@ -14,7 +15,9 @@ namespace Starfish.Arm.Service
         protected override void Load(ContainerBuilder builder)
         {
             var thisAssembly = GetType().Assembly;
-            builder.RegisterAssemblyTypes(thisAssembly).Except<InfoBus>().AsImplementedInterfaces();
+            // Compiler-made types are left out first: on Mono, EventLogProbe's iterator cannot even
+            // be loaded, as it holds a Windows event log reader.
+            builder.RegisterAssemblyTypes(thisAssembly).Where(t => !t.IsDefined(typeof(CompilerGeneratedAttribute), false)).Except<InfoBus>().AsImplementedInterfaces();
             builder.RegisterType<RunServiceCommand>().AsSelf();
             builder.RegisterType<MessageClient>().AsSelf();
 
