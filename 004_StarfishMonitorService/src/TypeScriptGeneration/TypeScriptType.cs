@@ -1,3 +1,5 @@
+using TypeLite;
+
 namespace Starfish.Monitor.Service.TypeScriptGeneration
 {
     /// <summary>
@@ -15,16 +17,11 @@ namespace Starfish.Monitor.Service.TypeScriptGeneration
     }
 
     /// <summary>
-    /// TypeScript types used when exporting C# types.
+    /// Members carry no explicit values, so reordering or inserting them shifts the numbers of
+    /// those below. The TypeScript types used when exporting C# types follow the markers.
     /// </summary>
     public enum TypeScriptType
     {
-        String,
-        Number,
-        Date,
-        Bool,
-        Any,
-        StringArray,
         Ignore,
         NoTypeScriptEnum,
         MediaId,
@@ -32,5 +29,11 @@ namespace Starfish.Monitor.Service.TypeScriptGeneration
         SundayZero,
         LogType,
         HugeEnumOfIds,
+        String,
+        Number,
+        Date,
+        Bool,
+        Any,
+        StringArray
     }
 }
