@@ -1,4 +1,3 @@
-using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
@@ -17,7 +16,7 @@ namespace Starfish.Common.Update
         public UpdateProcess(string version, string executable)
         {
             _executable = executable;
-            var current = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            var current = Path.GetDirectoryName(typeof(UpdateProcess).Assembly.Location);
             _folder = Path.Combine(Path.GetDirectoryName(current), version);
         }
 
