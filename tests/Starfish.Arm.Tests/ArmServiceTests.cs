@@ -15,7 +15,6 @@ using Starfish.Common.Messages;
 using Starfish.Common.Probes;
 using Starfish.Common.Probes.Drive;
 using Starfish.Common.Probes.FileIsModified;
-using Starfish.Common.Probes.ScheduledTask;
 using Starfish.Common.Probes.SystemEventLog;
 using Starfish.Common.Probes.TopicSubscription;
 using Starfish.Communication.Messages;
@@ -59,7 +58,6 @@ namespace Starfish.Arm.Tests
             _monitor.Configure(
                 new DriveProbeConfiguration {Enabled = true},
                 new FileIsModifiedProbeConfiguration {Enabled = true, Files = {new FileToWatchProbe {Name = file}, new FileToWatchProbe {Name = file + ".gone"}}},
-                new ScheduledTaskProbeConfiguration {Enabled = true},
                 new EventLogProbeConfiguration {Enabled = true, Sources = {new EventLogProbeSource {Log = "Application", Source = "Starfish"}}},
                 new TopicSubscriptionProbeConfiguration {Enabled = true, Topics = {new TopicSubscriptionToTest {
                     ConnectionString = "Endpoint=sb://127.0.0.1/;SharedAccessKeyName=test;SharedAccessKey=test", Topic = "t", Subscription = "s", Interval = TimeSpan.FromHours(1)}}});
