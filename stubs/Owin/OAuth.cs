@@ -59,13 +59,6 @@ namespace Microsoft.Owin.Security.OAuth
 
     public class OAuthValidateClientAuthenticationContext : BaseValidatingContext
     {
-        public OAuthValidateClientAuthenticationContext(string clientId)
-        {
-            ClientId = clientId;
-        }
-
-        /// <summary>The form's client_id; null when the client did not name itself.</summary>
-        public string ClientId { get; }
     }
 
     public class OAuthGrantResourceOwnerCredentialsContext : BaseValidatingContext
@@ -154,8 +147,7 @@ namespace Microsoft.Owin.Security.OAuth
             }
 
             var form = await ReadForm(request.Body);
-            form.TryGetValue("client_id", out var clientId);
-            var client = new OAuthValidateClientAuthenticationContext(clientId);
+            var client = new OAuthValidateClientAuthenticationContext();
             await _options.Provider.ValidateClientAuthentication(client);
             if (!client.IsValidated)
             {

@@ -32,7 +32,9 @@ namespace Starfish.Monitor.Tests.Web
 
         public HttpClient Client { get; } = new HttpClient(new HttpClientHandler { UseProxy = false })
         {
-            BaseAddress = new Uri($"http://localhost:{KnownPorts.StarfishMonitorUI}/")
+            BaseAddress = new Uri($"http://localhost:{KnownPorts.StarfishMonitorUI}/"),
+            // Hashing a password takes minutes under the emulated x86_64 Mono that runs the database tests on aarch64.
+            Timeout = TimeSpan.FromMinutes(30)
         };
 
         public void Dispose()
