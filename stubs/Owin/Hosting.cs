@@ -30,6 +30,7 @@ namespace Microsoft.Owin.Hosting
         private static readonly ILog _log = LogManager.GetLogger(typeof(WebApp));
         private readonly List<HttpListener> _listeners = new List<HttpListener>();
         private readonly OwinMiddleware _pipeline;
+        private volatile bool _stopped;
 
         public ListenerServer(IEnumerable<string> urls, OwinMiddleware pipeline)
         {
@@ -75,19 +76,18 @@ namespace Microsoft.Owin.Hosting
 
         private async Task Accept(HttpListener listener)
         {
-            while (listener.IsListening)
+            while (true)
             {
                 HttpListenerContext context;
                 try
                 {
                     context = await listener.GetContextAsync();
                 }
-                catch (Exception) when (!listener.IsListening)
-                {
-                    return;
-                }
                 catch (Exception ex)
                 {
+                    // Closing the listener ends the wait with an exception: that is the stop.
+                    if (_stopped || ex is ObjectDisposedException)
+                        return;
                     _log.Error("Accepting a request failed.", ex);
                     continue;
                 }
@@ -145,6 +145,7 @@ namespace Microsoft.Owin.Hosting
 
         public void Dispose()
         {
+            _stopped = true;
             foreach (var listener in _listeners)
                 listener.Close();
             _listeners.Clear();
