@@ -18,7 +18,7 @@ namespace Starfish.Monitor.Tests.Web
 
         public MonitorWebApp()
         {
-            var container = Bootstrapper.Initialize();
+            var container = Container = Bootstrapper.Initialize();
             container.Resolve<MonitorConfiguration>().DataBaseFile = Database.Configuration.DataBaseFile;
 
             var urls = new StartOptions();
@@ -26,6 +26,8 @@ namespace Starfish.Monitor.Tests.Web
             urls.Urls.Add($"https://*:{KnownPorts.StarfishMonitorUIOverSSL}");
             _webApp = WebApp.Start(urls, app => new WebAppStartup(container).Configure(app));
         }
+
+        public IContainer Container { get; }
 
         /// <summary>Not created until a test initializes it.</summary>
         public TestDatabase Database { get; } = new TestDatabase();
