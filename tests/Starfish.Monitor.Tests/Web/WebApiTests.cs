@@ -138,20 +138,27 @@ namespace Starfish.Monitor.Tests.Web
             }
 
             var firstDefault = (int)defaults.First()["id"];
+            using (var c = _web.Database.Open())
+            {
+                c.Labels.Add(new Label { Name = "spare" });
+                c.SaveChanges();
+            }
+            await Send(HttpMethod.Post, "api/configuration/label", $"{{\"id\":{id},\"labelId\":{LabelId("spare")}}}");
             await Send(HttpMethod.Post, "api/configuration/new-label", $"{{\"id\":{id},\"labelName\":\"edge\"}}");
             await Send(HttpMethod.Post, "api/configuration/new-label", $"{{\"id\":{firstDefault},\"labelName\":\"refused\"}}");
             await Send(HttpMethod.Post, "api/configuration/label", $"{{\"id\":{id},\"labelId\":{LabelId("Default")}}}");
-            Assert.Equal(new[] { "edge" }, Names((await Get("api/configuration")).Single(x => (int)x["id"] == id)["labels"]));
+            Assert.Equal(new[] { "edge", "spare" }, Names((await Get("api/configuration")).Single(x => (int)x["id"] == id)["labels"]));
             Assert.Equal(0, LabelId("refused"));
             await Send(HttpMethod.Post, "api/configuration/unlabel", $"{{\"id\":{id},\"labelId\":{LabelId("edge")}}}");
-            await Send(HttpMethod.Post, "api/configuration/label", $"{{\"id\":{id},\"labelId\":{LabelId("web")}}}");
-            Assert.Equal(0, LabelId("edge"));
+            Assert.Equal((0, true), (LabelId("edge"), LabelId("spare") > 0));
+            await Send(HttpMethod.Post, "api/configuration/unlabel", $"{{\"id\":{id},\"labelId\":{LabelId("spare")}}}");
+            Assert.Equal(0, LabelId("spare"));
 
             await Send(HttpMethod.Delete, "api/configuration?id=" + firstDefault);
             await Send(HttpMethod.Delete, "api/configuration?id=" + id);
             Assert.Equal(defaults.Select(x => (int)x["id"]), (await Get("api/configuration")).Select(x => (int)x["id"]));
             var count = defaults.Count();
-            Assert.Equal(new[] { count + 1, count + 1, count + 1, count + 1, count }.Select(x => "configurations " + x), _bus);
+            Assert.Equal(Enumerable.Repeat(count + 1, 6).Append(count).Select(x => "configurations " + x), _bus);
         }
 
         [Fact]

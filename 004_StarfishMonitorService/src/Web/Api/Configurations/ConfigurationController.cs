@@ -74,7 +74,7 @@ namespace Starfish.Monitor.Service.Web.Api.Configurations
         {
             using (var c = _cf.GetContext())
             {
-                var request = c.AlarmConfigurations.Find(id);
+                var request = c.AlarmConfigurations.Include(x => x.Labels).SingleOrDefault(x => x.Id == id);
                 if (!CanEdit(request))
                     return;
 
