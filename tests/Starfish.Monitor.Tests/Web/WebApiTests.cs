@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Entity;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -68,6 +67,8 @@ namespace Starfish.Monitor.Tests.Web
             return body;
         }
 
+        private Task<string> Post(string path, string json = null) => Send(HttpMethod.Post, path, json);
+
         private async Task<JToken> Get(string path) => JToken.Parse(await Send(HttpMethod.Get, path));
 
         private static string[] Names(JToken labels) => labels.Select(x => (string)x["name"]).ToArray();
@@ -97,17 +98,17 @@ namespace Starfish.Monitor.Tests.Web
             Assert.Equal(new[] { "Db", "web" }, Names(alpha["availableLabels"]));
 
             Assert.False((bool)await Get("api/arm/lock"));
-            await Send(HttpMethod.Post, "api/arm/lock?enabled=true");
+            await Post("api/arm/lock?enabled=true");
             Assert.True((bool)await Get("api/arm/lock"));
 
-            await Send(HttpMethod.Post, "api/arm/label", $"{{\"thumbprint\":\"A2\",\"labelId\":{LabelId("Db")}}}");
-            await Send(HttpMethod.Post, "api/arm/new-label", "{\"thumbprint\":\"A2\",\"labelName\":\"solo\"}");
+            await Post("api/arm/label", $"{{'thumbprint':'A2','labelId':{LabelId("Db")}}}");
+            await Post("api/arm/new-label", "{'thumbprint':'A2','labelName':'solo'}");
             Assert.Equal(new[] { "Db", "solo", "web" }, Names((await Get("api/arm")).Single(x => (string)x["thumbprint"] == "A2")["labels"]));
-            await Send(HttpMethod.Post, "api/arm/unlabel", $"{{\"thumbprint\":\"A2\",\"labelId\":{LabelId("solo")}}}");
-            await Send(HttpMethod.Post, "api/arm/unlabel", $"{{\"thumbprint\":\"A2\",\"labelId\":{LabelId("Db")}}}");
+            await Post("api/arm/unlabel", $"{{'thumbprint':'A2','labelId':{LabelId("solo")}}}");
+            await Post("api/arm/unlabel", $"{{'thumbprint':'A2','labelId':{LabelId("Db")}}}");
             Assert.Equal((0, true), (LabelId("solo"), LabelId("Db") > 0));
 
-            await Send(HttpMethod.Post, "api/arm/update?thumbprint=A2");
+            await Post("api/arm/update?thumbprint=A2");
             await Send(HttpMethod.Delete, "api/arm?thumbprint=A1");
 
             Assert.Equal(new[] { "web" }, Names((await Get("api/arm")).Single()["labels"]));
@@ -122,7 +123,7 @@ namespace Starfish.Monitor.Tests.Web
             var processor = await Get("api/configuration/default?type=ProcessorHigh");
             Assert.EndsWith("ProcessorConfiguration", (string)processor["$type"]);
 
-            await Send(HttpMethod.Post, "api/configuration", $"{{\"$type\":\"{Url}\",\"enabled\":true,\"urls\":[{{\"address\":\"http://localhost/a\",\"interval\":\"00:01:00\"}}]}}");
+            await Post("api/configuration", $"{{'$type':'{Url}','enabled':true,'urls':[{{'address':'http://localhost/a','interval':'00:01:00'}}]}}");
             var all = await Get("api/configuration");
             Assert.Equal(defaults.Count() + 1, all.Count());
             Assert.Equal(defaults.Select(x => (int)x["id"]), all.Take(defaults.Count()).Select(x => (int)x["id"]));
@@ -130,7 +131,7 @@ namespace Starfish.Monitor.Tests.Web
             var added = await Get("api/configuration?id=" + id);
             Assert.Equal((Url, "http://localhost/a"), ((string)added["$type"], (string)added["urls"].Single()["address"]));
 
-            await Send(HttpMethod.Post, "api/configuration", $"{{\"$type\":\"{Url}\",\"id\":{id},\"enabled\":false,\"urls\":[{{\"address\":\"http://localhost/b\",\"interval\":\"00:02:00\"}}]}}");
+            await Post("api/configuration", $"{{'$type':'{Url}','id':{id},'enabled':false,'urls':[{{'address':'http://localhost/b','interval':'00:02:00'}}]}}");
             using (var c = _web.Database.Open())
             {
                 var saved = c.AlarmConfigurations.OfType<UrlConfiguration>().Single(x => x.Id == id);
@@ -143,15 +144,15 @@ namespace Starfish.Monitor.Tests.Web
                 c.Labels.Add(new Label { Name = "spare" });
                 c.SaveChanges();
             }
-            await Send(HttpMethod.Post, "api/configuration/label", $"{{\"id\":{id},\"labelId\":{LabelId("spare")}}}");
-            await Send(HttpMethod.Post, "api/configuration/new-label", $"{{\"id\":{id},\"labelName\":\"edge\"}}");
-            await Send(HttpMethod.Post, "api/configuration/new-label", $"{{\"id\":{firstDefault},\"labelName\":\"refused\"}}");
-            await Send(HttpMethod.Post, "api/configuration/label", $"{{\"id\":{id},\"labelId\":{LabelId("Default")}}}");
+            await Post("api/configuration/label", $"{{'id':{id},'labelId':{LabelId("spare")}}}");
+            await Post("api/configuration/new-label", $"{{'id':{id},'labelName':'edge'}}");
+            await Post("api/configuration/new-label", $"{{'id':{firstDefault},'labelName':'refused'}}");
+            await Post("api/configuration/label", $"{{'id':{id},'labelId':{LabelId("Default")}}}");
             Assert.Equal(new[] { "edge", "spare" }, Names((await Get("api/configuration")).Single(x => (int)x["id"] == id)["labels"]));
             Assert.Equal(0, LabelId("refused"));
-            await Send(HttpMethod.Post, "api/configuration/unlabel", $"{{\"id\":{id},\"labelId\":{LabelId("edge")}}}");
+            await Post("api/configuration/unlabel", $"{{'id':{id},'labelId':{LabelId("edge")}}}");
             Assert.Equal((0, true), (LabelId("edge"), LabelId("spare") > 0));
-            await Send(HttpMethod.Post, "api/configuration/unlabel", $"{{\"id\":{id},\"labelId\":{LabelId("spare")}}}");
+            await Post("api/configuration/unlabel", $"{{'id':{id},'labelId':{LabelId("spare")}}}");
             Assert.Equal(0, LabelId("spare"));
 
             await Send(HttpMethod.Delete, "api/configuration?id=" + firstDefault);
