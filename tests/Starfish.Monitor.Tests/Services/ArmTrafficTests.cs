@@ -19,7 +19,7 @@ namespace Starfish.Monitor.Tests.Services
         {
             using (var monitor = new MonitorServers())
             {
-                var arm = monitor.Arm(1).Start();
+                var arm = monitor.Arm(1);
                 Assert.True(WaitFor(() => monitor.FindArm(arm.Thumbprint)?.IsConnected == true));
                 var stored = monitor.FindArm(arm.Thumbprint);
                 Assert.Equal(new[] { "Default:False", MachineInfo.GetFqdn() + ":True" },
@@ -64,13 +64,13 @@ namespace Starfish.Monitor.Tests.Services
             {
                 for (var i = 1; i <= others; i++)
                 {
-                    var other = monitor.Arm(i).Start();
+                    var other = monitor.Arm(i);
                     Assert.True(WaitFor(() => other.Client.IsConnected));
                 }
                 var tries = 0;
                 monitor.Bus.CanArmConnect += x => tries++;
 
-                var arm = monitor.Arm(3).Start();
+                var arm = monitor.Arm(3);
 
                 Assert.True(WaitFor(() => arm.Client.IsConnected || tries > 1));
                 Assert.False(arm.Client.IsConnected);

@@ -40,8 +40,6 @@ namespace Starfish.Monitor.Tests.Services
             return file;
         })).ToArray();
 
-        public static string ArmThumbprint(int n) => new X509Certificate2(Certificates[n].Value, "").Thumbprint;
-
         public readonly IContainer Container;
         public readonly TestDatabase Database = new TestDatabase();
         public readonly MonitorConfiguration Configuration;
@@ -101,7 +99,7 @@ namespace Starfish.Monitor.Tests.Services
             }
         }
 
-        /// <summary>An arm with the n-th test certificate (1 to 3), connecting to the monitor's Teltario endpoint.</summary>
+        /// <summary>An arm with the n-th test certificate (1 to 3), started.</summary>
         public TestArm Arm(int n)
         {
             var arm = new TestArm(Certificates[n].Value, Configuration.ServerCertificate.Thumbprint);
@@ -129,13 +127,13 @@ namespace Starfish.Monitor.Tests.Services
         }
     }
 
-    /// <summary>An arm's side of the traffic: a Teltario client with an arm certificate, keeping what it receives.</summary>
+    /// <summary>An arm's side: a Teltario client with an arm certificate connecting to the monitor, keeping what it receives.</summary>
     public sealed class TestArm
     {
         public readonly TeltarioClient Client;
         public readonly string Thumbprint;
         public readonly List<JsonMessage> Received = new List<JsonMessage>();
-        private bool _started;
+        private bool _stopped;
 
         public TestArm(string certificateFile, string monitorThumbprint)
         {
@@ -144,6 +142,7 @@ namespace Starfish.Monitor.Tests.Services
             Client = new TeltarioClient("127.0.0.1", KnownPorts.StarfishMonitorTeltarioEndpoint, certificate);
             Client.SetTrust(monitorThumbprint);
             Client.MessageReceived += (x, m) => { lock (Received) Received.Add((JsonMessage)m); };
+            Client.Start();
         }
 
         public void Send(StarfishMessageType type, object value)
@@ -158,17 +157,10 @@ namespace Starfish.Monitor.Tests.Services
             lock (Received) return Received.Where(x => x.MessageType == type.Name).Select(x => x.GetValue<T>()).ToList();
         }
 
-        public TestArm Start()
-        {
-            _started = true;
-            Client.Start();
-            return this;
-        }
-
         public void Stop()
         {
-            if (_started) Client.Stop();
-            _started = false;
+            if (!_stopped) Client.Stop();
+            _stopped = true;
         }
     }
 }

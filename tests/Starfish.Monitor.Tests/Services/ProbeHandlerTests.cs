@@ -31,8 +31,9 @@ using Xunit;
 namespace Starfish.Monitor.Tests.Services
 {
     /// <summary>
-    /// Each probe handler fed messages directly, with its configuration in memory. A run is written one character per
-    /// message: '.' no signal, '+' an alarm, '-' an off signal, 'C' the configuration applied again.
+    /// The probe handlers of an arm fed messages directly, with a configuration in memory (every message goes to every
+    /// handler). A run is written one character per message: '.' no signal, '+' an alarm, '-' an off signal, 'C' the
+    /// configuration applied again.
     /// </summary>
     public class ProbeHandlerTests
     {
@@ -74,12 +75,6 @@ namespace Starfish.Monitor.Tests.Services
                 new[] { new DriveMessage { Name = "C:", Total = total, Free = free } }, signals));
             Assert.All(signals, x => Assert.Equal("drive-low-C:", x.Key.Name));
             Assert.All(signals.Where(x => x.Activate), x => Assert.Equal("Drive 'C:' is over 90% full.", x.Short));
-        }
-
-        [Fact]
-        public void Handler_ignores_messages_of_other_probes()
-        {
-            Assert.Equal(".", Run(new ProcessorConfiguration { Enabled = true }, new[] { new DriveMessage { Name = "C:", Total = 1 } }));
         }
 
         [Theory]

@@ -48,7 +48,7 @@ namespace Starfish.Monitor.Tests.Services
 
         public MonitorWithArm()
         {
-            Arm = Monitor.Arm(1).Start();
+            Arm = Monitor.Arm(1);
             WaitFor(() => Arm.Client.IsConnected);
             Arm.Send(StarfishMessageType.ArmHelloMessage, new ArmHelloMessage());
             WaitFor(() => Arm.Received.Count == 1);
@@ -114,7 +114,7 @@ namespace Starfish.Monitor.Tests.Services
             Assert.Equal(4, Notifications("old-arm"));
         }
 
-        private static IEnumerable<ProbeMessage> Times(int n, Func<ProbeMessage> message) => Enumerable.Range(0, n).Select(x => message());
+        private static IEnumerable<ProbeMessage> Times(int n, ProbeMessage message) => Enumerable.Repeat(message, n);
 
         private static WindowsServiceMessage Service(bool running) => new WindowsServiceMessage
         {
@@ -135,27 +135,27 @@ namespace Starfish.Monitor.Tests.Services
         {
             var messages = new Dictionary<string, Tuple<IEnumerable<ProbeMessage>, IEnumerable<ProbeMessage>>>
             {
-                ["drive-low-C:"] = Tuple.Create(Times(1, () => new DriveMessage { Name = "C:", Total = 100, Free = 5 }), Times(1, () => new DriveMessage { Name = "C:", Total = 100, Free = 50 })),
-                ["processor-high"] = Tuple.Create(Times(5, () => new ProcessorMessage { Percent = 95 }), Times(5, () => new ProcessorMessage { Percent = 5 })),
-                ["memory-low"] = Tuple.Create(Times(5, () => new MemoryMessage { Total = 100, Free = 5 }), Times(5, () => new MemoryMessage { Total = 100, Free = 95 })),
-                ["service-stopped-W3SVC"] = Tuple.Create(Times(5, () => Service(false)), Times(1, () => Service(true))),
-                ["process-not-runnning-worker"] = Tuple.Create(Times(1, () => new ProcessMessage { Processes = { "other" } }), Times(1, () => new ProcessMessage { Processes = { "worker" } })),
-                ["scheduled-task-not-run-Backup"] = Tuple.Create(Times(1, () => new ScheduledTaskMessage { Created = Noon }),
-                    Times(1, () => new ScheduledTaskMessage { Created = Noon, Tasks = { new ScheduledTaskInfo { Name = "Backup", LastRunTime = Noon.AddHours(-9.5) } } })),
-                [@"file-is-modified-C:\in.txt"] = Tuple.Create(Times(1, () => new FileIsModifiedMessage { Name = @"C:\in.txt", Created = Noon, LastModified = Noon.AddHours(-2), Exists = true }),
-                    Times(1, () => new FileIsModifiedMessage { Name = @"C:\in.txt", Created = Noon, LastModified = Noon.AddMinutes(-10), Exists = true })),
-                ["url-status-http://a/"] = Tuple.Create(Times(1, () => new UrlMessage { Address = "http://a/", ErrorMessage = "refused" }), Times(1, () => new UrlMessage { Address = "http://a/", ResponseCode = 200 })),
-                ["topic-subscription-sb/t/s"] = Tuple.Create(Times(1, () => new TopicSubscriptionMessage { ConnectionString = "sb", Topic = "t", Subscription = "s", DeadLetterCount = 2 }),
-                    Times(1, () => new TopicSubscriptionMessage { ConnectionString = "sb", Topic = "t", Subscription = "s" }))
+                ["drive-low-C:"] = Tuple.Create(Times(1, new DriveMessage { Name = "C:", Total = 100, Free = 5 }), Times(1, new DriveMessage { Name = "C:", Total = 100, Free = 50 })),
+                ["processor-high"] = Tuple.Create(Times(5, new ProcessorMessage { Percent = 95 }), Times(5, new ProcessorMessage { Percent = 5 })),
+                ["memory-low"] = Tuple.Create(Times(5, new MemoryMessage { Total = 100, Free = 5 }), Times(5, new MemoryMessage { Total = 100, Free = 95 })),
+                ["service-stopped-W3SVC"] = Tuple.Create(Times(5, Service(false)), Times(1, Service(true))),
+                ["process-not-runnning-worker"] = Tuple.Create(Times(1, new ProcessMessage { Processes = { "other" } }), Times(1, new ProcessMessage { Processes = { "worker" } })),
+                ["scheduled-task-not-run-Backup"] = Tuple.Create(Times(1, new ScheduledTaskMessage { Created = Noon }),
+                    Times(1, new ScheduledTaskMessage { Created = Noon, Tasks = { new ScheduledTaskInfo { Name = "Backup", LastRunTime = Noon.AddHours(-9.5) } } })),
+                [@"file-is-modified-C:\in.txt"] = Tuple.Create(Times(1, new FileIsModifiedMessage { Name = @"C:\in.txt", Created = Noon, LastModified = Noon.AddHours(-2), Exists = true }),
+                    Times(1, new FileIsModifiedMessage { Name = @"C:\in.txt", Created = Noon, LastModified = Noon.AddMinutes(-10), Exists = true })),
+                ["url-status-http://a/"] = Tuple.Create(Times(1, new UrlMessage { Address = "http://a/", ErrorMessage = "refused" }), Times(1, new UrlMessage { Address = "http://a/", ResponseCode = 200 })),
+                ["topic-subscription-sb/t/s"] = Tuple.Create(Times(1, new TopicSubscriptionMessage { ConnectionString = "sb", Topic = "t", Subscription = "s", DeadLetterCount = 2 }),
+                    Times(1, new TopicSubscriptionMessage { ConnectionString = "sb", Topic = "t", Subscription = "s" }))
             }[key];
             var before = Notifications();
             _m.Arm.Send(StarfishMessageType.ArmHeartbeatMessage, new ArmHeartbeatMessage());
 
-            messages.Item1.ToList().ForEach(x => _m.Arm.Send(StarfishMessageType.ArmProbeMessage, x));
+            foreach (var x in messages.Item1) _m.Arm.Send(StarfishMessageType.ArmProbeMessage, x);
             Assert.True(WaitFor(() => Notifications() == before + 1));
             Assert.Equal(new[] { key }, Alarms(_m.Arm.Thumbprint, key));
 
-            messages.Item2.ToList().ForEach(x => _m.Arm.Send(StarfishMessageType.ArmProbeMessage, x));
+            foreach (var x in messages.Item2) _m.Arm.Send(StarfishMessageType.ArmProbeMessage, x);
             Assert.True(WaitFor(() => Notifications() == before + 2));
             Assert.Empty(Alarms(_m.Arm.Thumbprint, key));
         }
