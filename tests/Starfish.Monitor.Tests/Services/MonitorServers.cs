@@ -132,7 +132,7 @@ namespace Starfish.Monitor.Tests.Services
     {
         public readonly TeltarioClient Client;
         public readonly string Thumbprint;
-        public readonly List<JsonMessage> Received = new List<JsonMessage>();
+        public readonly List<TeltarioMessage> Received = new List<TeltarioMessage>();
         private bool _stopped;
 
         public TestArm(string certificateFile, string monitorThumbprint)
@@ -141,7 +141,7 @@ namespace Starfish.Monitor.Tests.Services
             Thumbprint = certificate.Thumbprint;
             Client = new TeltarioClient("127.0.0.1", KnownPorts.StarfishMonitorTeltarioEndpoint, certificate);
             Client.SetTrust(monitorThumbprint);
-            Client.MessageReceived += (x, m) => { lock (Received) Received.Add((JsonMessage)m); };
+            Client.MessageReceived += (x, m) => { lock (Received) Received.Add(m); };
             Client.Start();
         }
 
@@ -154,7 +154,7 @@ namespace Starfish.Monitor.Tests.Services
 
         public List<T> Values<T>(StarfishMessageType type)
         {
-            lock (Received) return Received.Where(x => x.MessageType == type.Name).Select(x => x.GetValue<T>()).ToList();
+            lock (Received) return Received.OfType<JsonMessage>().Where(x => x.MessageType == type.Name).Select(x => x.GetValue<T>()).ToList();
         }
 
         public void Stop()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -25,7 +26,9 @@ using Starfish.Monitor.Service.Entities.Configurations.Process;
 using Starfish.Monitor.Service.Entities.Configurations.ScheduledTask;
 using Starfish.Monitor.Service.Entities.Configurations.TopicSubscription;
 using Starfish.Monitor.Service.Entities.Configurations.Url;
+using Starfish.Communication.Messages;
 using Starfish.Monitor.Service.Services.Arms;
+using Starfish.Monitor.Service.Services.Messages;
 using Xunit;
 using static Starfish.Monitor.Tests.Services.MonitorServers;
 
@@ -82,6 +85,23 @@ namespace Starfish.Monitor.Tests.Services
                 Assert.StartsWith("HTTP/1.0 200 OK", response);
                 Assert.EndsWith("Starfish.Monitor is active, and accepting incoming messages.", response);
             }
+        }
+
+        /// <summary>The request that api/arm/update broadcasts: the package beside the monitor's executable, where its service runs.</summary>
+        [Fact]
+        public void Update_request_sends_the_arm_package_to_the_arm()
+        {
+            var folder = Path.GetDirectoryName(typeof(MessageServer).Assembly.Location);
+            Environment.CurrentDirectory = folder;
+            _m.Monitor.Bus.BroadcastUpdateArmRequest(_m.Arm.Thumbprint);
+
+            Assert.True(WaitFor(() => _m.Arm.Received.OfType<DataMessage>().Any()));
+            var update = _m.Arm.Received.OfType<DataMessage>().Single();
+            Assert.Equal(StarfishMessageType.MonitorUpdateArmMessage.Name, update.MessageType);
+            Assert.Equal(MachineInfo.GetVersionNumber(), update.Headers["Version"]);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(folder, "Starfish.Arm.Service.zip")), update.Data);
+            using (var zip = new ZipArchive(new MemoryStream(update.Data)))
+                Assert.Contains(zip.Entries, x => x.FullName == update.Headers["Executable"]);
         }
 
         /// <summary>Check as the server's thread runs it (stopped here, so that only the test runs it), on a stored arm.</summary>
