@@ -18,6 +18,8 @@ namespace Starfish.Monitor.Tests.Web
 
         public MonitorWebApp()
         {
+            // The Bootstrapper configures the static mapper, which the service does once per process.
+            AutoMapper.Mapper.Reset();
             var container = Container = Bootstrapper.Initialize();
             container.Resolve<MonitorConfiguration>().DataBaseFile = Database.Configuration.DataBaseFile;
 
