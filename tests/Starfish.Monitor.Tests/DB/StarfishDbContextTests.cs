@@ -33,6 +33,43 @@ namespace Starfish.Monitor.Tests.DB
         }
 
         [Fact]
+        public void A_context_removes_notifications_while_enumerating_them_as_another_stores_a_heartbeat()
+        {
+            var heartbeat = new DateTime(2024, 1, 1, 10, 0, 0, DateTimeKind.Utc);
+            using (var db = new TestDatabase().Initialize())
+            {
+                using (var c = db.Open())
+                {
+                    c.Arms.Add(new Arm { Thumbprint = "AB12" });
+                    c.Notifications.Add(new Notification { Subject = "first" });
+                    c.Notifications.Add(new Notification { Subject = "second" });
+                    c.SaveChanges();
+                }
+
+                // As NotificationServer.SendAll, while an arm's heartbeat is stored between its saves.
+                using (var c = db.Open())
+                {
+                    foreach (var notification in c.Notifications)
+                    {
+                        c.Notifications.Remove(notification);
+                        c.SaveChanges();
+                        using (var other = db.Open())
+                        {
+                            other.Arms.Single().LastHeartbeat = heartbeat;
+                            other.SaveChanges();
+                        }
+                    }
+                }
+
+                using (var c = db.Open())
+                {
+                    Assert.Empty(c.Notifications);
+                    Assert.Equal(heartbeat, c.Arms.Single().LastHeartbeat);
+                }
+            }
+        }
+
+        [Fact]
         public void Startup_marks_every_arm_disconnected_stamping_only_missing_or_stale_disconnect_times()
         {
             var connected = new DateTime(2024, 1, 1, 10, 0, 0, DateTimeKind.Utc);

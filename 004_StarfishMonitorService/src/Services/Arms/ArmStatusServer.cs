@@ -172,7 +172,7 @@ namespace Starfish.Monitor.Service.Services.Arms
         {
             using (var context = _cf.GetContext())
             {
-                foreach (var arm in context.Arms.ToList())
+                foreach (var arm in context.Arms)
                 {
                     ArmDisconnectedSendsHeartbeat_ShouldDisconnect(arm);
                     ArmConnectedSendsNoHeartbeat_ShouldDisconnect(arm);
