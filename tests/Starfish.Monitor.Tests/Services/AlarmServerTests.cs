@@ -49,6 +49,10 @@ namespace Starfish.Monitor.Tests.Services
                 Assert.Equal("drive-low/3", Run(drive));
                 using (var c = db.Open()) bus.BroadcastCloseAlarmRequest(c.Alarms.Single().Id);
                 Assert.Equal("/4", Run());
+                // Texts compared raw open an alarm each when they differ; the off signal closes them all.
+                var texts = new[] { "Disk C is full", "Service crashed" }.Select(x => new Signal("A", AlarmKey.DriveLow) { Raw = x, NeedsRawComparison = true }.WithMessage(x));
+                Assert.Equal("drive-low drive-low/6", Run(texts.ToArray()));
+                Assert.Equal("/8", Run(Signal.Off("A", AlarmKey.DriveLow)));
             }
         }
     }

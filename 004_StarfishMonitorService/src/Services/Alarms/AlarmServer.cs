@@ -105,18 +105,21 @@ namespace Starfish.Monitor.Service.Services.Alarms
 		{
 			using (var context = _cf.GetContext())
 			{
-				// SingleOrDefault throws if more than one open alarm matches. Arm and Labels are
-				// loaded so the notification builder can read them.
-				var alarm = context.Alarms.Include(x => x.Arm).Include(x => x.Arm.Labels).SingleOrDefault(expression);
-				if (alarm == null)
+				// Every matching open alarm is closed: raw-compared signals may have opened several for
+				// one machine and key. Arm and Labels are loaded so the notification builder can read them.
+				var alarms = context.Alarms.Include(x => x.Arm).Include(x => x.Arm.Labels).Where(expression).ToList();
+				if (alarms.Count == 0)
 				{
 					return;
 				}
 				// The status is set to Closed before the notification is built so the notification
 				// reflects the closure. The alarm row itself is then deleted.
-				alarm.Status = AlarmStatus.Closed;
-				context.Notifications.Add(_notificationBuilder.Create(alarm));
-				context.Alarms.Remove(alarm);
+				foreach (var alarm in alarms)
+				{
+					alarm.Status = AlarmStatus.Closed;
+					context.Notifications.Add(_notificationBuilder.Create(alarm));
+					context.Alarms.Remove(alarm);
+				}
 				context.SaveChanges();
 			}
 
