@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using Autofac;
+using Starfish.Common;
 using Starfish.Common.Probes;
 using Starfish.Common.Probes.Drive;
 using Starfish.Common.Probes.FileIsModified;
@@ -12,6 +15,8 @@ using Starfish.Common.Probes.SystemEventLog;
 using Starfish.Common.Probes.TopicSubscription;
 using Starfish.Common.Probes.Url;
 using Starfish.Common.Probes.WindowsService;
+using Starfish.Communication.Messages;
+using Starfish.Monitor.Service;
 using Starfish.Monitor.Service.Entities;
 using Starfish.Monitor.Service.Entities.Configurations;
 using Starfish.Monitor.Service.Entities.Configurations.Drive;
@@ -24,6 +29,8 @@ using Starfish.Monitor.Service.Entities.Configurations.ScheduledTask;
 using Starfish.Monitor.Service.Entities.Configurations.TopicSubscription;
 using Starfish.Monitor.Service.Entities.Configurations.Url;
 using Starfish.Monitor.Service.Entities.Configurations.WindowsService;
+using Starfish.Monitor.Service.Services.Bus;
+using Starfish.Monitor.Service.Services.Messages.Handlers;
 using Starfish.Monitor.Service.Services.Messages.Handlers.Probes;
 using Starfish.Monitor.Service.Services.Messages.Handlers.Probes.Utils;
 using Xunit;
@@ -208,6 +215,34 @@ namespace Starfish.Monitor.Tests.Services
 
             Assert.Equal("++", Run(new EventLogConfiguration { Enabled = true }, Enumerable.Repeat(new EventLogMessage { Log = "Application", Source = "App", Message = "Disk full" }, 2), signals));
             Assert.All(signals, x => Assert.True(x.NeedsRawComparison && x.Raw == "Disk full" && x.Key.Name == "event-log-error-App"));
+        }
+
+        /// <summary>The arm's handler sets as the service's container makes them, the messages in the Teltario settings of ConfigureTeltarioProtocol.</summary>
+        [Fact]
+        public void Arm_messages_are_skipped_until_the_arm_is_known_and_checked_once_its_configuration_arrives()
+        {
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<MonitorServiceModule>();
+            using (var container = builder.Build())
+            {
+                typeof(BeforeServiceStartup).GetMethod("ConfigureTeltarioProtocol", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(container.Resolve<BeforeServiceStartup>(), null);
+                var bus = container.Resolve<IInfoBus>();
+                var handler = container.Resolve<IEnumerable<ITeltarioMessageHandler>>().OfType<ArmProbeMessageHandler>().Single();
+                var signals = new List<string>();
+                bus.Signal += x => signals.Add(x.Key.Name);
+                var drive = new JsonMessage { MessageType = StarfishMessageType.ArmProbeMessage.Name };
+                drive.SetValue(new DriveMessage { Name = "C:", Total = 100, Free = 5 });
+                var label = Label.CreateDefault();
+
+                handler.Handle("A", drive);
+                bus.BroadcastArmChanged(new Arm { Thumbprint = "A", Labels = { label } });
+                handler.Handle("A", drive);
+                bus.BroadcastAlarmConfigurationChanged(new AlarmConfigurationPack { List = { new DriveConfiguration { Enabled = true, DriveThreshold = 90, Labels = { label } } } });
+                handler.Handle("A", drive);
+
+                Assert.Equal(new[] { "drive-low-C:" }, signals);
+            }
         }
 
         /// <summary>Marks: E MarkEvent, N MarkNoEvent, R Reset; results T or F.</summary>

@@ -18,7 +18,7 @@ namespace Starfish.Monitor.Service.Services.Messages.Handlers
   {
     private readonly IInfoBus _bus;
     private readonly IComponentContext _ioc;
-    private AlarmConfigurationPack _configuration;
+    private AlarmConfigurationPack _configuration = new AlarmConfigurationPack();
     private SafeDictionary<string, PerArmProbeMessageHandler> _handlers = new SafeDictionary<string, PerArmProbeMessageHandler>();
     private List<Arm> _arms = new List<Arm>();
 
@@ -35,9 +35,15 @@ namespace Starfish.Monitor.Service.Services.Messages.Handlers
       var message = TeltarioMessageHelper.ParseJsonOrNull<ProbeMessage>(teltarioMessage, StarfishMessageType.ArmProbeMessage);
       if (message != null)
       {
-        // Expects a handler entry for this thumbprint, which is added when the arm is first
-        // reported as changed.
-        foreach (var signal in _handlers[thumbprint].Handle(thumbprint, message))
+        // The handler entry for this thumbprint is added when the arm is first reported as changed;
+        // until then its messages are skipped. The lock keeps a configuration change from resetting
+        // the handlers while they work.
+        List<Signal> signals;
+        lock (this)
+        {
+          signals = _handlers[thumbprint]?.Handle(thumbprint, message) ?? new List<Signal>();
+        }
+        foreach (var signal in signals)
         {
           _bus.BroadcastSignal(signal);
         }
