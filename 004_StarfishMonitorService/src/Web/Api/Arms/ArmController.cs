@@ -78,7 +78,8 @@ namespace Starfish.Monitor.Service.Web.Api.Arms
             using (var c = _cf.GetContext())
             {
                 var arm = c.Arms.Find(thumbprint);
-                c.Arms.Remove(arm);
+                if (arm != null)
+                    c.Arms.Remove(arm);
                 c.SaveChanges();
             }
             _bus.BroadcastDisconnectArmRequest(thumbprint);
