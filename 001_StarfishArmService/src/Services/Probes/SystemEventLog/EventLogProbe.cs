@@ -84,12 +84,15 @@ namespace Starfish.Arm.Service.Services.Probes.SystemEventLog
             EventRecord eventInstance;
             while ((eventInstance = reader.ReadEvent()) != null)
             {
-                yield return new EventLogMessage {
-                    EntryCreated = eventInstance.TimeCreated.Value,
-                    Log = eventInstance.LogName,
-                    Source = eventInstance.ProviderName,
-                    Message = eventInstance.FormatDescription()
-                };
+                using (eventInstance)
+                {
+                    yield return new EventLogMessage {
+                        EntryCreated = eventInstance.TimeCreated.Value,
+                        Log = eventInstance.LogName,
+                        Source = eventInstance.ProviderName,
+                        Message = eventInstance.FormatDescription()
+                    };
+                }
             }
         }
 
@@ -102,8 +105,10 @@ namespace Starfish.Arm.Service.Services.Probes.SystemEventLog
 
             using (var reader = new EventLogReader(query))
             {
-                var found = reader.ReadEvent();
-                return found?.Bookmark;
+                using (var found = reader.ReadEvent())
+                {
+                    return found?.Bookmark;
+                }
             }
         }
     }
