@@ -104,7 +104,9 @@ namespace Starfish.Communication
     {
       ThrowIfDisconnected();
 
-      _session.Send(message);
+      // The field is read once: the receive thread clears it when the session ends.
+      var session = _session ?? throw new Exception("Disconnected.");
+      session.Send(message);
     }
 
     private void ThrowIfDisconnected()
