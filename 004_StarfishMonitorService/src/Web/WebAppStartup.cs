@@ -42,7 +42,7 @@ namespace Starfish.Monitor.Service.Web
         {
             app.UseOAuthAuthorizationServer(new OAuthAuthorizationServerOptions
             {
-                AllowInsecureHttp = true,
+                AllowInsecureHttp = false,
                 TokenEndpointPath = new PathString("/api/oauth/token"),
                 AccessTokenExpireTimeSpan = System.TimeSpan.FromDays(1),
                 Provider = _container.Resolve<MyOAuthAuthorizationServerProvider>()

@@ -31,7 +31,7 @@ namespace Starfish.Monitor.Tests.Services
     public sealed class MonitorServers : IDisposable
     {
         /// <summary>Certificates take long to make under emulation: the monitor's (0) and three arms' (1 to 3), made once.</summary>
-        private static readonly Lazy<string>[] Certificates = Enumerable.Range(0, 4).Select(i => new Lazy<string>(() =>
+        internal static readonly Lazy<string>[] Certificates = Enumerable.Range(0, 4).Select(i => new Lazy<string>(() =>
         {
             var file = Path.Combine(Path.GetTempPath(), "starfish-" + Guid.NewGuid().ToString("N") + ".pfx");
             var generator = new StarfishCertificateGenerator();

@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using Starfish.Common;
 using Starfish.Monitor.Service.Entities;
 using Xunit;
 
@@ -20,8 +21,8 @@ namespace Starfish.Monitor.Tests.Web
             _web = web;
         }
 
-        private Task<HttpResponseMessage> RequestToken(string userName, string password)
-            => _web.Client.PostAsync("api/oauth/token", new FormUrlEncodedContent(new Dictionary<string, string>
+        private Task<HttpResponseMessage> RequestToken(string userName, string password, string url = "api/oauth/token")
+            => _web.Client.PostAsync(url, new FormUrlEncodedContent(new Dictionary<string, string>
             {
                 ["grant_type"] = "password", ["username"] = userName, ["password"] = password
             }));
@@ -78,6 +79,15 @@ namespace Starfish.Monitor.Tests.Web
             var json = JObject.Parse(await response.Content.ReadAsStringAsync());
             Assert.Equal("invalid_grant", (string)json["error"]);
             Assert.Null(json["access_token"]);
+        }
+
+        [Fact]
+        public async Task No_token_is_issued_over_http()
+        {
+            var response = await RequestToken("pat@example.com", "Secret1", $"http://localhost:{KnownPorts.StarfishMonitorUI}/api/oauth/token");
+
+            Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+            Assert.DoesNotContain("access_token", await response.Content.ReadAsStringAsync());
         }
 
         [Theory]
