@@ -174,7 +174,9 @@ namespace Starfish.Monitor.Tests.Web
             using (var entry = archive.CreateEntry("Starfish.Monitor.Service.exe").Open())
                 entry.Write(exe, 0, exe.Length);
             var folder = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(typeof(MachineInfo).Assembly.Location)), "99.0.0");
-            using (var site = new HttpListener { Prefixes = { "http://downloads.example:80/download/" } })
+            var (bound, thumbprint) = MonitorWebApp.BindCertificate(443);
+            ServicePointManager.ServerCertificateValidationCallback = (s, x, c, e) => x.GetCertHashString() == thumbprint;
+            using (var site = new HttpListener { Prefixes = { "https://downloads.example:443/download/" } })
             {
                 site.Start();
                 var serving = Task.Run(async () =>
@@ -198,6 +200,9 @@ namespace Starfish.Monitor.Tests.Web
                 finally
                 {
                     site.Stop();
+                    ServicePointManager.ServerCertificateValidationCallback = null;
+                    if (bound)
+                        MonitorWebApp.Httpcfg("-del -port 443");
                     if (Directory.Exists(folder))
                         Directory.Delete(folder, true);
                 }

@@ -14,8 +14,8 @@ namespace Starfish.Monitor.Service.Services.Updates
 
     public class UpdateService : IUpdateService
     {
-        const string _latestVersion = "http://downloads.example/download/latest.json";
-        const string _monitorPattern = "http://downloads.example/download/{0}/Starfish.Monitor.Service.zip";
+        const string _latestVersion = "https://downloads.example/download/latest.json";
+        const string _monitorPattern = "https://downloads.example/download/{0}/Starfish.Monitor.Service.zip";
         
         public string GetCurrentVersionNumber()
             => MachineInfo.GetVersionNumber();
