@@ -98,9 +98,7 @@ namespace Starfish.Common.CommandLine
             else
             {
                 var matched = found.ConvertAll(x => x.CommandName);
-                var unknown = new UnknownCommand(this, matched);
-
-                return unknown;
+                return new UnknownCommand(this, matched);
             }
         }
 
@@ -115,11 +113,7 @@ namespace Starfish.Common.CommandLine
                 return null;
             }
 
-            var commandLine = args[0];
-
-            commandLine = commandLine.TrimStart('-');
-
-            return commandLine;
+            return args[0].TrimStart('-');
         }
     }
 }

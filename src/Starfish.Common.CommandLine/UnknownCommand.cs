@@ -9,17 +9,17 @@ namespace Starfish.Common.CommandLine
     public class UnknownCommand : CommandBase
     {
         private readonly List<string> _matched;
-        private readonly PrintHelpCommand _runner;
+        private readonly PrintHelpCommand _printHelp;
 
         public UnknownCommand(CommandLineRunner runner, List<string> matched) : base("Help")
         {
             _matched = matched;
-            _runner = new PrintHelpCommand(runner);
+            _printHelp = new PrintHelpCommand(runner);
         }
 
         public override CommandResult Execute(string[] args)
         {
-            _runner.Execute(args);
+            _printHelp.Execute(args);
 
             if (_matched.Count == 0)
             {

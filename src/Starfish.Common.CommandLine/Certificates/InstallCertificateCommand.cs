@@ -32,8 +32,8 @@ namespace Starfish.Common.CommandLine.Certificates
                 return CommandResult.FailureNoFile(filename);
             }
 
-            var ss = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-            ss.Open(OpenFlags.ReadWrite);
+            var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+            store.Open(OpenFlags.ReadWrite);
 
             try
             {
@@ -41,13 +41,13 @@ namespace Starfish.Common.CommandLine.Certificates
                 // them after this process exits; they stay exportable. The file must open with an
                 // empty password.
                 var certificate = new X509Certificate2(filename, "",  X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
-                ss.Add(certificate);
+                store.Add(certificate);
 
                 return CommandResult.Success("Certificate Thumbprint = " + certificate.Thumbprint + " installed.");
             }
             finally
             {
-                ss.Close();
+                store.Close();
             }
         }
     }

@@ -67,14 +67,14 @@ namespace Starfish.Common.CommandLine.Certificates
 
         private X509Certificate2 FindInStore(string certThumbPrint)
         {
-            var ss = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-            ss.Open(OpenFlags.ReadOnly);
+            var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+            store.Open(OpenFlags.ReadOnly);
 
-            // Only valid-or-not certificates are both accepted, since the validity filter is off.
-            var cers = ss.Certificates.Find(X509FindType.FindByThumbprint, certThumbPrint, false);
-            ss.Close();
+            // The validity filter is off, so expired or untrusted certificates are found too.
+            var certificates = store.Certificates.Find(X509FindType.FindByThumbprint, certThumbPrint, false);
+            store.Close();
 
-            return cers.Count == 0 ? null : cers[0];
+            return certificates.Count == 0 ? null : certificates[0];
         }
     }
 }
