@@ -3,6 +3,6 @@ namespace Starfish.Arm.Service.Services.Probes
     public interface IProbeSettingsService
     {
         ProbeSettings LoadFromDisk();
-        void SaveToDisk(ProbeSettings list);
+        void SaveToDisk(ProbeSettings settings);
     }
 }

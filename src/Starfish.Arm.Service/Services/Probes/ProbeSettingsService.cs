@@ -25,9 +25,9 @@ namespace Starfish.Arm.Service.Services.Probes
             return JsonConvert.DeserializeObject<ProbeSettings>(File.ReadAllText(_config.ProbeSettingsFile));
         }
 
-        public void SaveToDisk(ProbeSettings list)
+        public void SaveToDisk(ProbeSettings settings)
         {
-            File.WriteAllText(_config.ProbeSettingsFile, JsonConvert.SerializeObject(list, Formatting.Indented));
+            File.WriteAllText(_config.ProbeSettingsFile, JsonConvert.SerializeObject(settings, Formatting.Indented));
         }
     }
 }

@@ -18,8 +18,7 @@ namespace Starfish.Arm.Service.Services.Messages.Handlers
         {
             if (new StarfishMessageType(teltarioMessage.MessageType) == StarfishMessageType.MonitorProbeConfigurationMessage)
             {
-                var result = ((JsonMessage) teltarioMessage).GetValue<ProbeConfigurationPack>();
-                _bus.OnConfigurationUpdate(result);
+                _bus.OnConfigurationUpdate(((JsonMessage) teltarioMessage).GetValue<ProbeConfigurationPack>());
             }
         }
     }

@@ -26,28 +26,27 @@ namespace Starfish.Arm.Service.Services.Probes.Topic
             }
         }
 
-        private static TopicSubscriptionMessage Test(TopicSubscriptionToTest q)
+        private static TopicSubscriptionMessage Test(TopicSubscriptionToTest toTest)
         {
-            var topic = new TopicSubscriptionMessage {
-                ConnectionString = q.ConnectionString,
-                Subscription = q.Subscription,
-                Topic = q.Topic
+            var message = new TopicSubscriptionMessage {
+                ConnectionString = toTest.ConnectionString,
+                Subscription = toTest.Subscription,
+                Topic = toTest.Topic
             };
 
             try
             {
-                var namespaceManager = NamespaceManager.CreateFromConnectionString(q.ConnectionString);
-                var result = namespaceManager.GetSubscription(q.Topic, q.Subscription);
-                var deadLetterCount = result.MessageCountDetails.DeadLetterMessageCount;
+                var namespaceManager = NamespaceManager.CreateFromConnectionString(toTest.ConnectionString);
+                var subscription = namespaceManager.GetSubscription(toTest.Topic, toTest.Subscription);
 
-                topic.DeadLetterCount = deadLetterCount;
+                message.DeadLetterCount = subscription.MessageCountDetails.DeadLetterMessageCount;
             }
             catch (Exception e)
             {
-                topic.ErrorMessage = e.Message;
+                message.ErrorMessage = e.Message;
             }
 
-            return topic;
+            return message;
         }
     }
 }
