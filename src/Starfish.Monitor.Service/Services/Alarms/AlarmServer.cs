@@ -96,9 +96,9 @@ namespace Starfish.Monitor.Service.Services.Alarms
 			_bus.BroadcastNewNotification();
 		}
 
-		private void Close(string server, AlarmKey key)
+		private void Close(string machineThumbprint, AlarmKey key)
 		{
-			Close(Opened(server, key));
+			Close(Opened(machineThumbprint, key));
 		}
 
 		private void Close(Expression<Func<Alarm, bool>> expression)
@@ -126,9 +126,9 @@ namespace Starfish.Monitor.Service.Services.Alarms
 			_bus.BroadcastNewNotification();
 		}
 
-		private static Expression<Func<Alarm, bool>> Opened(string server, AlarmKey key)
+		private static Expression<Func<Alarm, bool>> Opened(string machineThumbprint, AlarmKey key)
 		{
-			return x => x.Key == key.Name && x.MachineThumbprint == server && x.Status == AlarmStatus.Open;
+			return x => x.Key == key.Name && x.MachineThumbprint == machineThumbprint && x.Status == AlarmStatus.Open;
 		}
 	}
 }

@@ -19,7 +19,7 @@ namespace Starfish.Monitor.Service.Services.Arms
     {
         private readonly IInfoBus _bus;
         private readonly IContextFactory _cf;
-        private readonly AutoResetEvent _e = new AutoResetEvent(false);
+        private readonly AutoResetEvent _wakeUp = new AutoResetEvent(false);
         private bool _stop;
         private Thread _thread;
         private DateTime _serverStartTime;
@@ -56,7 +56,7 @@ namespace Starfish.Monitor.Service.Services.Arms
                             Check();
                         }
                         // Waits up to 20 seconds, or less when Stop sets the event.
-                        _e.WaitOne(TimeSpan.FromSeconds(20));
+                        _wakeUp.WaitOne(TimeSpan.FromSeconds(20));
                     } while (!_stop);
                 });
             _thread.Start();
@@ -75,7 +75,7 @@ namespace Starfish.Monitor.Service.Services.Arms
         public void Stop()
         {
             _stop = true;
-            _e.Set();
+            _wakeUp.Set();
         }
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace Starfish.Monitor.Service.Services.Arms
                 var arm = context.Arms.Include(x => x.Labels).SingleOrDefault(x => x.Thumbprint == thumbprint);
                 if (arm == null) return;
                 arm.IsConnected = false;
-                arm.LastDisconnected = new Nullable<DateTime>(Clock.UtcNow);
+                arm.LastDisconnected = Clock.UtcNow;
                 context.SaveChanges();
             }
         }
@@ -159,7 +159,7 @@ namespace Starfish.Monitor.Service.Services.Arms
                 var arm = context.Arms.Include(x => x.Labels).SingleOrDefault(x => x.Thumbprint == thumbprint);
                 if (arm == null) return;
                 arm.MachineName = machineName;
-                arm.LastHeartbeat = new Nullable<DateTime>(Clock.UtcNow);
+                arm.LastHeartbeat = Clock.UtcNow;
                 context.SaveChanges();
             }
         }

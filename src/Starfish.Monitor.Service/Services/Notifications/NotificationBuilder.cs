@@ -32,8 +32,7 @@ namespace Starfish.Monitor.Service.Services.Notifications
 
         private static object CreateTemplateData(Alarm alarm)
         {
-            var sorter = new LabelSorter();
-            var tagsSorted = sorter.Sort(alarm.Arm.Labels);
+            new LabelSorter().Sort(alarm.Arm.Labels);
             return new
             {
                 ArmName = alarm.Arm.MachineName,

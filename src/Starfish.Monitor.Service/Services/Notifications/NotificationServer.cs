@@ -31,13 +31,13 @@ namespace Starfish.Monitor.Service.Services.Notifications
         /// <summary>
         /// Starts signalled, but SendAll already runs once before the first wait.
         /// </summary>
-        private readonly AutoResetEvent _e = new AutoResetEvent(true);
+        private readonly AutoResetEvent _wakeUp = new AutoResetEvent(true);
 
         public NotificationServer(IInfoBus bus, IContextFactory cf)
         {
             _cf = cf;
             // Any new notification wakes the sender thread.
-            bus.NewNotification += () => _e.Set();
+            bus.NewNotification += () => _wakeUp.Set();
         }
 
         public void Start()
@@ -48,7 +48,7 @@ namespace Starfish.Monitor.Service.Services.Notifications
                 do
                 {
                     SendAll();
-                    _e.WaitOne();
+                    _wakeUp.WaitOne();
                 } while (!_stop);
             });
             _thread.Start();
@@ -57,7 +57,7 @@ namespace Starfish.Monitor.Service.Services.Notifications
         public void Stop()
         {
             _stop = true;
-            _e.Set();
+            _wakeUp.Set();
         }
 
         private void SendAll()

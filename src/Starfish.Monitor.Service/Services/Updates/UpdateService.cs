@@ -14,7 +14,7 @@ namespace Starfish.Monitor.Service.Services.Updates
 
     public class UpdateService : IUpdateService
     {
-        const string _latestVersion = "https://downloads.example/download/latest.json";
+        const string _latestVersionUrl = "https://downloads.example/download/latest.json";
         const string _monitorPattern = "https://downloads.example/download/{0}/Starfish.Monitor.Service.zip";
         
         public string GetCurrentVersionNumber()
@@ -24,7 +24,7 @@ namespace Starfish.Monitor.Service.Services.Updates
         {
             using (var client = new WebClient())
             {
-                var body = client.DownloadString(_latestVersion);
+                var body = client.DownloadString(_latestVersionUrl);
                 var version = JsonConvert.DeserializeObject<LatestVersion>(body);
                 return version.Version;
             }
@@ -43,9 +43,9 @@ namespace Starfish.Monitor.Service.Services.Updates
             using (var client = new WebClient())
                 zip = client.DownloadData(string.Format(_monitorPattern, version));
 
-            var u = new UpdateProcess(version, "Starfish.Monitor.Service.exe");
-            u.Unzip(new MemoryStream(zip));
-            u.Update();
+            var updateProcess = new UpdateProcess(version, "Starfish.Monitor.Service.exe");
+            updateProcess.Unzip(new MemoryStream(zip));
+            updateProcess.Update();
         }
     }
 }

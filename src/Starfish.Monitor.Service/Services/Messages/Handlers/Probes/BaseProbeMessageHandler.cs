@@ -9,17 +9,17 @@ namespace Starfish.Monitor.Service.Services.Messages.Handlers.Probes
   /// Sends each message to the typed Handle only when the message type matches and this handler's
   /// configuration is set and enabled.
   /// </summary>
-  internal abstract class BaseProbeMessageHandler<TMesage, TConfiguration> : IProbeMessageHandler where TMesage : ProbeMessage where TConfiguration : AlarmConfiguration
+  internal abstract class BaseProbeMessageHandler<TMessage, TConfiguration> : IProbeMessageHandler where TMessage : ProbeMessage where TConfiguration : AlarmConfiguration
   {
     public TConfiguration Configuration { get; private set; }
 
     public List<Signal> Handle(string thumbprint, ProbeMessage message)
     {
-      if (message is TMesage && Configuration != null && Configuration.Enabled)
+      if (message is TMessage && Configuration != null && Configuration.Enabled)
       {
         // The enumerator is read here at once, so the per-handler state is updated during this
         // call.
-        return new List<Signal>(Handle(thumbprint, (TMesage)message));
+        return new List<Signal>(Handle(thumbprint, (TMessage)message));
       }
 
       // A different message type, a missing configuration or a disabled one gives an empty list
@@ -42,6 +42,6 @@ namespace Starfish.Monitor.Service.Services.Messages.Handlers.Probes
       Configuration = configuration;
     }
 
-    protected abstract IEnumerable<Signal> Handle(string thumbprint, TMesage message);
+    protected abstract IEnumerable<Signal> Handle(string thumbprint, TMessage message);
   }
 }

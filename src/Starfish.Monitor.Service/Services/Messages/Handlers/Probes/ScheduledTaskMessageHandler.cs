@@ -17,12 +17,12 @@ namespace Starfish.Monitor.Service.Services.Messages.Handlers.Probes
 
     protected override IEnumerable<Signal> Handle(string thumbprint, ScheduledTaskMessage message)
     {
-      foreach (var configuration in Configuration.Tasks)
+      foreach (var task in Configuration.Tasks)
       {
-        var taskName = configuration.Name;
+        var taskName = task.Name;
         var scheduledTaskRun = message.FindByName(taskName);
         // A task that is missing from the report is checked with no last run time.
-        var hasRun = HasRun(configuration.ExpectedStartTime, configuration.ExpectedFinishTime, scheduledTaskRun?.LastRunTime, message.Created);
+        var hasRun = HasRun(task.ExpectedStartTime, task.ExpectedFinishTime, scheduledTaskRun?.LastRunTime, message.Created);
         if (hasRun != _previous[taskName])
         {
           if (hasRun)
@@ -35,7 +35,7 @@ namespace Starfish.Monitor.Service.Services.Messages.Handlers.Probes
             {
               Source = taskName,
               Short = "'" + taskName + "' was not executed.",
-              Message = "Scheduled Task '" + taskName + "'" + configuration.Description.InParenthesis() + " was not executed."
+              Message = "Scheduled Task '" + taskName + "'" + task.Description.InParenthesis() + " was not executed."
             };
           }
           // Unlike the other handlers, the state is stored only when it changes, which gives the
@@ -57,12 +57,11 @@ namespace Starfish.Monitor.Service.Services.Messages.Handlers.Probes
     /// </summary>
     public static bool HasRun(TimeSpan expectedStartTime, TimeSpan expectedFinishTime, DateTimeOffset? lastExecution, DateTimeOffset now)
     {
-      // True while today's window has not yet closed; despite the name, it does not describe any
-      // run.
-      var finishedEarly = now.TimeOfDay < expectedFinishTime;
+      // True while today's window has not yet closed.
+      var beforeFinishTime = now.TimeOfDay < expectedFinishTime;
 
       if (!lastExecution.HasValue)
-        return finishedEarly;
+        return beforeFinishTime;
 
       var midnightToday = new DateTimeOffset(now.Date, now.Offset);
       var start = midnightToday + expectedStartTime;
@@ -71,7 +70,7 @@ namespace Starfish.Monitor.Service.Services.Messages.Handlers.Probes
       var ranToday = InRange(lastExecution.Value, start, finish);
       // Example: with a window of 02:00 to 03:00, at 02:30 a run at 02:10 yesterday still counts,
       // and at 04:00 it does not.
-      if (!ranToday && finishedEarly)
+      if (!ranToday && beforeFinishTime)
       {
         start = start.AddDays(-1);
         finish = finish.AddDays(-1);

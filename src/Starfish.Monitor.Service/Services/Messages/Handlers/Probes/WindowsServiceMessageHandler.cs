@@ -13,7 +13,7 @@ namespace Starfish.Monitor.Service.Services.Messages.Handlers.Probes
     /// Keeps a Counter per service name so that the alarm, and the off signal, go out only when the
     /// Counter allows it.
     /// </summary>
-    private readonly SafeDictionary<string, Counter> _previous = new SafeDictionary<string, Counter>();
+    private readonly SafeDictionary<string, Counter> _counters = new SafeDictionary<string, Counter>();
 
     protected override IEnumerable<Signal> Handle(string thumbprint, WindowsServiceMessage message)
     {
@@ -24,12 +24,12 @@ namespace Starfish.Monitor.Service.Services.Messages.Handlers.Probes
         {
           windowsService.IsRunning = true;
         }
-        if (!_previous.ContainsKey(windowsService.Name))
+        if (!_counters.ContainsKey(windowsService.Name))
         {
           // Each service gets a Counter(5) the first time it appears in a report.
-          _previous[windowsService.Name] = new Counter(5);
+          _counters[windowsService.Name] = new Counter(5);
         }
-        var counter = _previous[windowsService.Name];
+        var counter = _counters[windowsService.Name];
 
         var mustAlert = windowsService.IsAutomatic && !windowsService.IsRunning;
         // MarkEvent or Reset returns whether a signal should be sent for this report.
@@ -57,7 +57,7 @@ namespace Starfish.Monitor.Service.Services.Messages.Handlers.Probes
       base.SetNewConfiguration(configuration);
       // The Counters are dropped when the configuration changes, so counting for every service
       // starts over.
-      _previous.Clear();
+      _counters.Clear();
     }
   }
 }

@@ -25,9 +25,9 @@ namespace Starfish.Monitor.Service.Services.Alarms.Similarity.v2.Words
 			new MatchWord { Separators = _separators }
 		};
 
-		public Lexer(string test)
+		public Lexer(string text)
 		{
-			_tokenizer = new StringTokenizer(test);
+			_tokenizer = new StringTokenizer(text);
 		}
 
 		public IEnumerable<Token> Lex()
