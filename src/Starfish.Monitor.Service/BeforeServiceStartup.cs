@@ -65,8 +65,7 @@ namespace Starfish.Monitor.Service
             // TeltarioContext.Settings is a static shared by later senders and receivers.
             ConfigureTeltarioProtocol();
 
-            var dbInitializer = new DatabaseInitializer(_cf, _config);
-            dbInitializer.Initialize();
+            new DatabaseInitializer(_cf, _config).Initialize();
 
             FirstRead();
 
@@ -116,12 +115,12 @@ namespace Starfish.Monitor.Service
             _log.Info("Reading alarm configurations...");
 
             // Labels are included eagerly because the context is disposed once FirstRead returns.
-            var alarms = context
+            var alarmConfigurations = context
                 .AlarmConfigurations
                 .Include(x => x.Labels)
                 .ToList();
             
-            var pack = new AlarmConfigurationFactory().CreatePack(alarms);
+            var pack = new AlarmConfigurationFactory().CreatePack(alarmConfigurations);
 
             // Publishes the stored alarm settings once at startup so listeners begin from the
             // persisted state.
@@ -130,13 +129,12 @@ namespace Starfish.Monitor.Service
 
         private void ConfigureTeltarioProtocol()
         {
-            const TypeNameHandling TYPE_NAME_HANDLING = TypeNameHandling.Objects;
             JsonSerializerSettings settings = new JsonSerializerSettings();
 
             // Type names are written into the JSON, so the binder restricts which types can be
             // resolved to those in the assembly of ProbeMessage.
             settings.Binder = new TypeNameSerializationBinder(typeof(ProbeMessage).Assembly);
-            settings.TypeNameHandling = TYPE_NAME_HANDLING;
+            settings.TypeNameHandling = TypeNameHandling.Objects;
             settings.Formatting = Formatting.None;
             TeltarioContext.Settings = settings;
         }

@@ -42,35 +42,35 @@ namespace Starfish.Monitor.Service
             // Each AlarmConfiguration subclass gets a self-to-self map, used to copy one instance
             // onto another of the same type.
             config.CreateMap<AlarmConfiguration, AlarmConfigurationModel>();
-            foreach (var alarmPair in typeof(AlarmConfiguration).FindSubclasses())
+            foreach (var configurationType in typeof(AlarmConfiguration).FindSubclasses())
             {
                 // Subclasses that hold a list property get a custom map; every other subclass
                 // falls through to the plain self map in the else branch.
-                if (alarmPair == typeof (EventLogConfiguration))
+                if (configurationType == typeof (EventLogConfiguration))
                 {
                     config.MapEventLogConfiguration();
                 }
-                else if (alarmPair == typeof (WindowsServiceConfiguration))
+                else if (configurationType == typeof (WindowsServiceConfiguration))
                 {
                     config.MapWindowsServiceConfiguration();
                 }
-                else if (alarmPair == typeof (ProcessConfiguration))
+                else if (configurationType == typeof (ProcessConfiguration))
                 {
                     config.MapProcessConfiguration();
                 }
-                else if (alarmPair == typeof (ScheduledTaskConfiguration))
+                else if (configurationType == typeof (ScheduledTaskConfiguration))
                 {
                     config.MapScheduledTaskConfiguration();
                 }
-                else if (alarmPair == typeof (FileIsModifiedConfiguration))
+                else if (configurationType == typeof (FileIsModifiedConfiguration))
                 {
                     config.MapFileIsModifiedConfiguration();
                 }
-                else if (alarmPair == typeof (UrlConfiguration))
+                else if (configurationType == typeof (UrlConfiguration))
                 {
                     config.MapUrlConfiguration();
                 }
-                else if (alarmPair == typeof(TopicSubscriptionConfiguration))
+                else if (configurationType == typeof(TopicSubscriptionConfiguration))
                 {
                     config.MapTopicConfiguration();
                 }
@@ -78,7 +78,7 @@ namespace Starfish.Monitor.Service
                 {
                     // A new subclass with a list of interfaces must get its own branch above, or
                     // it will hit the AutoMapper limitation described in the summary.
-                    config.CreateMap(alarmPair, alarmPair);
+                    config.CreateMap(configurationType, configurationType);
                 }
             }
         }

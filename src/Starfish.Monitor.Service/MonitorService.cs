@@ -30,7 +30,7 @@ namespace Starfish.Monitor.Service
             ILifetimeScope container,
             BeforeServiceStartup beforeStartup,
             MessageServer messageServer,
-            ArmStatusServer armStatus,
+            ArmStatusServer armStatusServer,
             NotificationServer notificationServer,
             AlarmServer alarmServer)
         {
@@ -40,7 +40,7 @@ namespace Starfish.Monitor.Service
             _container = container;
             _beforeStartup = beforeStartup;
             _messageServer = messageServer;
-            _armStatusServer = armStatus;
+            _armStatusServer = armStatusServer;
             _notificationServer = notificationServer;
             _alarmServer = alarmServer;
         }

@@ -56,8 +56,8 @@ namespace Starfish.Monitor.Service.DB
         {
             _log.Info("Inserting default data.");
 
-            InsertServerConfiguration(context);
             InsertLicenseConfiguration(context);
+            InsertServerConfiguration(context);
             InsertDefaultLabel(context);
             InsertDefaultAlarmConfigurations(context);
 
@@ -67,10 +67,9 @@ namespace Starfish.Monitor.Service.DB
         }
 
         /// <summary>
-        /// Inserts LicenseConfiguration despite the method name; adds only if none exists, so
-        /// repeated startups add nothing.
+        /// Adds the LicenseConfiguration only if none exists, so repeated startups add nothing.
         /// </summary>
-        private static void InsertServerConfiguration(StarfishDbContext context)
+        private static void InsertLicenseConfiguration(StarfishDbContext context)
         {
             if (!context.Configurations.OfType<LicenseConfiguration>().Any())
             {
@@ -80,9 +79,9 @@ namespace Starfish.Monitor.Service.DB
         }
 
         /// <summary>
-        /// Inserts ServerConfiguration despite the method name; adds only if none exists.
+        /// Adds the ServerConfiguration only if none exists.
         /// </summary>
-        private static void InsertLicenseConfiguration(StarfishDbContext context)
+        private static void InsertServerConfiguration(StarfishDbContext context)
         {
             if (!context.Configurations.OfType<ServerConfiguration>().Any())
             {
@@ -116,14 +115,14 @@ namespace Starfish.Monitor.Service.DB
 
             var existingDefaultAc = context.AlarmConfigurations.Where(x => x.Labels.Any(l => l.IsDefault)).ToList();
 
-            foreach (var alarmType in typeof(AlarmConfiguration).FindSubclasses())
+            foreach (var configurationType in typeof(AlarmConfiguration).FindSubclasses())
             {
-                if (!existingDefaultAc.Any(x => x.GetType() == alarmType))
+                if (!existingDefaultAc.Any(x => x.GetType() == configurationType))
                 {
 
                     // Single throws if the factory yields no configuration, or more than one, of
                     // this type.
-                    var ac = defaultConfigurationACs.List.Single(x => x.GetType() == alarmType);
+                    var ac = defaultConfigurationACs.List.Single(x => x.GetType() == configurationType);
 
                     context.AlarmConfigurations.Add(ac);
                     context.SaveChanges();

@@ -40,8 +40,8 @@ namespace Starfish.Monitor.Service.DB
         /// With contextOwnsConnection true, disposing the context also disposes the given
         /// connection.
         /// </summary>
-        public StarfishDbContext(DbConnection connectionString)
-            : base(connectionString, contextOwnsConnection: true)
+        public StarfishDbContext(DbConnection connection)
+            : base(connection, contextOwnsConnection: true)
         {
             // The handler is hooked up before any query runs, so every materialized entity passes
             // through it.

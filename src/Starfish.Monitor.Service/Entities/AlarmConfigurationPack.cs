@@ -37,14 +37,14 @@ namespace Starfish.Monitor.Service.Entities
 
             foreach (var type in _types)
             {
-                var d = defaults.Find(x => x.GetType() == type);
+                var defaultConfiguration = defaults.Find(x => x.GetType() == type);
                 // SingleOrDefault throws if two non-default configurations of one type match the
                 // given labels; the default itself is excluded so it can't compete.
-                var alarm = inputs.SingleOrDefault(x => x.GetType() == type && x != d);
+                var labelConfiguration = inputs.SingleOrDefault(x => x.GetType() == type && x != defaultConfiguration);
 
                 // A label-specific configuration wins; otherwise the default is used, which is
                 // null when no default of that type exists.
-                resultList.Add(alarm ?? d);
+                resultList.Add(labelConfiguration ?? defaultConfiguration);
             }
 
             return new AlarmConfigurationPack { List = new List<AlarmConfiguration>(resultList) };

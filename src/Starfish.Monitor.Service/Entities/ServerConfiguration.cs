@@ -3,7 +3,7 @@ namespace Starfish.Monitor.Service.Entities
 	public class ServerConfiguration : Configuration
 	{
 		/// <summary>
-		/// Only declares the flag. Nothing shown reads it.
+		/// When set, only arms already stored may connect.
 		/// </summary>
 		public bool IsLocked { get; set; }
 	}

@@ -62,8 +62,7 @@ namespace Starfish.Monitor.Service.Entities
 			int saltLength = PasswordHasher.DefaultSaltLength;
 			var hasher = new PasswordHasher(PasswordHasher.DefaultDerivedKeyLength);
 
-			HashedPassword hashedPassword = hasher.GenerateHashValue(password, saltLength, iterationCount);
-			HashedPassword = hashedPassword;
+			HashedPassword = hasher.GenerateHashValue(password, saltLength, iterationCount);
 		}
 
 		public bool VerifyPassword(string password)

@@ -158,16 +158,16 @@ namespace Starfish.Monitor.Service.Infrastructure.Validation
             return _validationNotification;
         }
 
-        private bool ValidateCondition(KeyValuePair<Func<bool>, ValidationError> condtion, ValidationType validationType)
+        private bool ValidateCondition(KeyValuePair<Func<bool>, ValidationError> condition, ValidationType validationType)
         {
-            bool validationResult = condtion.Key();
+            bool validationResult = condition.Key();
 
             if (!validationResult)
             {
                 if (validationType == ValidationType.Error)
-                    _validationNotification.AddError(condtion.Value);
+                    _validationNotification.AddError(condition.Value);
                 else
-                    _validationNotification.AddWarning(condtion.Value);
+                    _validationNotification.AddWarning(condition.Value);
             }
 
             return validationResult;

@@ -35,9 +35,9 @@ namespace Starfish.Monitor.Service.Infrastructure.Validation
             Errors.Add(validationError);
         }
 
-        public void AddWarning(string warningCode)
+        public void AddWarning(string message)
         {
-            Warnings.Add(new ValidationError(warningCode));
+            Warnings.Add(new ValidationError(message));
         }
 
         public void AddWarning(ValidationError validationWarning)

@@ -60,9 +60,9 @@ namespace Starfish.Monitor.Service.Web.Authentication
             }
         }
 
-        public bool Verify(HashedPassword expected, string maybeValidPasword)
+        public bool Verify(HashedPassword expected, string password)
         {
-            using (var pbkdf2 = new Rfc2898DeriveBytes(maybeValidPasword, expected.Salt, expected.IterationCount))
+            using (var pbkdf2 = new Rfc2898DeriveBytes(password, expected.Salt, expected.IterationCount))
             {
                 var hash = pbkdf2.GetBytes(_derivedKeyLength);
                 return AreEqual(expected.Hash, hash);

@@ -11,12 +11,12 @@ namespace Starfish.Monitor.Service.Web.Infrastructure
     {
         readonly Assembly _assembly = typeof (T).Assembly;
 
-        public bool BindModel(HttpActionContext controllerContext, ModelBindingContext bindingContext)
+        public bool BindModel(HttpActionContext actionContext, ModelBindingContext bindingContext)
         {
-            if (!CaseInsensitive.AreEqual(controllerContext.Request.Content.Headers.ContentType?.MediaType, "application/json"))
+            if (!CaseInsensitive.AreEqual(actionContext.Request.Content.Headers.ContentType?.MediaType, "application/json"))
                 return false;
 
-            using (var stream = controllerContext.Request.Content.ReadAsStreamAsync().Result)
+            using (var stream = actionContext.Request.Content.ReadAsStreamAsync().Result)
             using (var reader = new StreamReader(stream))
             {
                 var content = reader.ReadToEnd();

@@ -59,8 +59,8 @@ namespace Starfish.Monitor.Service.Web.Api.Arms
         {
             using (var c = _cf.GetContext())
             {
-                var cc = c.Configurations.OfType<ServerConfiguration>().First();
-                cc.IsLocked = enabled;
+                var serverConfiguration = c.Configurations.OfType<ServerConfiguration>().First();
+                serverConfiguration.IsLocked = enabled;
                 c.SaveChanges();
             }
         }

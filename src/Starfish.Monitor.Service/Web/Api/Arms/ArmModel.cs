@@ -11,25 +11,25 @@ namespace Starfish.Monitor.Service.Web.Api.Arms
     [ExportToTypeScript]
     public class ArmModel
     {
-        private readonly Arm _status;
+        private readonly Arm _arm;
 
-        public string Thumbprint => _status.Thumbprint;
+        public string Thumbprint => _arm.Thumbprint;
 
-        public string MachineName => _status.MachineName;
+        public string MachineName => _arm.MachineName;
 
-        public bool IsConnected => _status.IsConnected;
+        public bool IsConnected => _arm.IsConnected;
         
-        public string LastHeartbeatAgo => _status.LastHeartbeat.AgoOrDateTime();
+        public string LastHeartbeatAgo => _arm.LastHeartbeat.AgoOrDateTime();
 
-        public bool MustUpdate => IsConnected && _status.MachineVersion != null && _status.MachineVersion != MachineInfo.GetVersionNumber();
+        public bool MustUpdate => IsConnected && _arm.MachineVersion != null && _arm.MachineVersion != MachineInfo.GetVersionNumber();
 
-        public List<LabelModel> Labels => _status.Labels.ConvertAll(x => new LabelModel(x));
+        public List<LabelModel> Labels => _arm.Labels.ConvertAll(x => new LabelModel(x));
         public List<LabelModel> AvailableLabels { get; set; }
 
-        public ArmModel(Arm status)
+        public ArmModel(Arm arm)
         {   
-            _status = status;
-            new LabelSorter().Sort(_status.Labels);
+            _arm = arm;
+            new LabelSorter().Sort(_arm.Labels);
         }
     }
 }

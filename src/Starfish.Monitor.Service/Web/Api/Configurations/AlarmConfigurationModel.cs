@@ -15,7 +15,7 @@ namespace Starfish.Monitor.Service.Web.Api.Configurations
         /// <summary>
         /// The underlying Alarm Configuration that this wraps.
         /// </summary>
-        private readonly AlarmConfiguration _c;
+        private readonly AlarmConfiguration _configuration;
 
         /// <summary>
         /// The ID of the configuration this represents.
@@ -24,7 +24,7 @@ namespace Starfish.Monitor.Service.Web.Api.Configurations
         {
             get
             {
-                return _c.Id;
+                return _configuration.Id;
             }
         }
 
@@ -35,7 +35,7 @@ namespace Starfish.Monitor.Service.Web.Api.Configurations
         {
             get
             {
-                return _c.Name;
+                return _configuration.Name;
             }
         }
 
@@ -46,7 +46,7 @@ namespace Starfish.Monitor.Service.Web.Api.Configurations
         {
             get
             {
-                return _c.Enabled;
+                return _configuration.Enabled;
             }
         }
 
@@ -60,7 +60,7 @@ namespace Starfish.Monitor.Service.Web.Api.Configurations
                 // A new list of new LabelModel objects is built on every read, so changes made to
                 // the returned list never reach the configuration. Its order is the sorted order
                 // from construction.
-                return _c.Labels.ConvertAll((l => new LabelModel(l)));
+                return _configuration.Labels.ConvertAll((l => new LabelModel(l)));
             }
         }
 
@@ -73,7 +73,7 @@ namespace Starfish.Monitor.Service.Web.Api.Configurations
             {
                 // The default configuration's labels are fixed; this flag and CanDelete share the
                 // same rule.
-                return (!_c.IsDefault);
+                return (!_configuration.IsDefault);
             }
         }
 
@@ -84,7 +84,7 @@ namespace Starfish.Monitor.Service.Web.Api.Configurations
         {
             get
             {
-                return (!_c.IsDefault);
+                return (!_configuration.IsDefault);
             }
         }
 
@@ -96,15 +96,14 @@ namespace Starfish.Monitor.Service.Web.Api.Configurations
         /// <summary>
         /// Creates a new instance.
         /// </summary>
-        /// <param name="c">The configuration to wrap.</param>
-        public AlarmConfigurationModel(AlarmConfiguration c)
+        /// <param name="configuration">The configuration to wrap.</param>
+        public AlarmConfigurationModel(AlarmConfiguration configuration)
         {
             // Sorting happens once, here, and in place on the wrapped configuration's own list, so
             // the configuration passed in is changed too. Labels added to that list later are not
             // re-sorted.
-            _c = c;
-            var sorter = new LabelSorter();
-            sorter.Sort(_c.Labels);
+            _configuration = configuration;
+            new LabelSorter().Sort(_configuration.Labels);
         }
     }
 }

@@ -60,11 +60,11 @@ namespace Starfish.Monitor.Service.Web.Api.Configurations
                     c.AlarmConfigurations.Add(model);
                 else
                 {
-                    var x = c.AlarmConfigurations.Find(model.Id);
-                    AutoMapper.Mapper.Map(model, x);
+                    var existing = c.AlarmConfigurations.Find(model.Id);
+                    AutoMapper.Mapper.Map(model, existing);
                 }
                 c.SaveChanges();
-                BroadcasAlarmConfigChange(c);
+                BroadcastAlarmConfigChange(c);
             }
         }
 
@@ -74,14 +74,14 @@ namespace Starfish.Monitor.Service.Web.Api.Configurations
         {
             using (var c = _cf.GetContext())
             {
-                var request = c.AlarmConfigurations.Include(x => x.Labels).SingleOrDefault(x => x.Id == id);
-                if (!CanEdit(request))
+                var config = c.AlarmConfigurations.Include(x => x.Labels).SingleOrDefault(x => x.Id == id);
+                if (!CanEdit(config))
                     return;
 
-                c.AlarmConfigurations.Remove(request);
+                c.AlarmConfigurations.Remove(config);
                 c.SaveChanges();
 
-                BroadcasAlarmConfigChange(c);
+                BroadcastAlarmConfigChange(c);
             }
         }
 
@@ -101,7 +101,7 @@ namespace Starfish.Monitor.Service.Web.Api.Configurations
                 config.Labels.Add(label);
                 c.SaveChanges();
 
-                BroadcasAlarmConfigChange(c);
+                BroadcastAlarmConfigChange(c);
             }
         }
 
@@ -123,7 +123,7 @@ namespace Starfish.Monitor.Service.Web.Api.Configurations
                 c.LabelRepository.RemoveUnused();
                 c.SaveChanges();
 
-                BroadcasAlarmConfigChange(c);
+                BroadcastAlarmConfigChange(c);
             }
         }
 
@@ -142,13 +142,13 @@ namespace Starfish.Monitor.Service.Web.Api.Configurations
                 config.Labels.Add(newLabel);
                 c.SaveChanges();
 
-                BroadcasAlarmConfigChange(c);
+                BroadcastAlarmConfigChange(c);
             }
         }
 
         static bool CanEdit(AlarmConfiguration c) => c != null && !c.IsDefault;
         
-        private void BroadcasAlarmConfigChange(StarfishDbContext context)
+        private void BroadcastAlarmConfigChange(StarfishDbContext context)
         {
             var configs = context.AlarmConfigurations
                 .Include(x => x.Labels).ToList();
