@@ -55,13 +55,13 @@ namespace Starfish.Monitor.Service
 
                 _log.Info("Service is starting ...");
 
-                var urls = new StartOptions();
+                var options = new StartOptions();
                 // The HTTP and HTTPS addresses are bound on all host names; the HTTPS port relies
                 // on the certificate loaded during the startup tasks.
-                urls.Urls.Add($"http://*:{KnownPorts.StarfishMonitorUI}");
-                urls.Urls.Add($"https://*:{KnownPorts.StarfishMonitorUIOverSSL}");
+                options.Urls.Add($"http://*:{KnownPorts.StarfishMonitorUI}");
+                options.Urls.Add($"https://*:{KnownPorts.StarfishMonitorUIOverSSL}");
 
-                _webApp = WebApp.Start(urls, app =>
+                _webApp = WebApp.Start(options, app =>
                 {
                     new WebAppStartup(_container).Configure(app);
                 });

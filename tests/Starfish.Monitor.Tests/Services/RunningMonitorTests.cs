@@ -64,11 +64,11 @@ namespace Starfish.Monitor.Tests.Services
     public class RunningMonitorTests : IClassFixture<MonitorWithArm>
     {
         private static readonly DateTimeOffset Noon = new DateTimeOffset(DateTime.UtcNow.Date.AddHours(12), TimeSpan.Zero);
-        private readonly MonitorWithArm _m;
+        private readonly MonitorWithArm _fixture;
 
-        public RunningMonitorTests(MonitorWithArm m)
+        public RunningMonitorTests(MonitorWithArm fixture)
         {
-            _m = m;
+            _fixture = fixture;
         }
 
         [Fact]
@@ -93,10 +93,10 @@ namespace Starfish.Monitor.Tests.Services
         {
             var folder = Path.GetDirectoryName(typeof(MessageServer).Assembly.Location);
             Environment.CurrentDirectory = folder;
-            _m.Monitor.Bus.BroadcastUpdateArmRequest(_m.Arm.Thumbprint);
+            _fixture.Monitor.Bus.BroadcastUpdateArmRequest(_fixture.Arm.Thumbprint);
 
-            Assert.True(WaitFor(() => _m.Arm.Received.OfType<DataMessage>().Any()));
-            var update = _m.Arm.Received.OfType<DataMessage>().Single();
+            Assert.True(WaitFor(() => _fixture.Arm.Received.OfType<DataMessage>().Any()));
+            var update = _fixture.Arm.Received.OfType<DataMessage>().Single();
             Assert.Equal(StarfishMessageType.MonitorUpdateArmMessage.Name, update.MessageType);
             Assert.Equal(MachineInfo.GetVersionNumber(), update.Headers["Version"]);
             Assert.Equal(File.ReadAllBytes(Path.Combine(folder, "Starfish.Arm.Service.zip")), update.Data);
@@ -108,10 +108,10 @@ namespace Starfish.Monitor.Tests.Services
         [Fact]
         public void Status_check_raises_and_clears_the_disconnected_and_outdated_alarms()
         {
-            var server = _m.Monitor.ArmStatusServer;
+            var server = _fixture.Monitor.ArmStatusServer;
             var check = typeof(ArmStatusServer).GetMethod("Check", BindingFlags.NonPublic | BindingFlags.Instance);
             server.Stop();
-            using (var c = _m.Monitor.Open())
+            using (var c = _fixture.Monitor.Open())
             {
                 c.Arms.Add(new Arm { Thumbprint = "OLD", MachineName = "old-arm", MachineVersion = "0.0.0.1", IsConnected = true, LastConnected = DateTime.UtcNow.AddMinutes(-10) });
                 c.SaveChanges();
@@ -122,7 +122,7 @@ namespace Starfish.Monitor.Tests.Services
             Assert.Equal(new[] { "arm-disconnected", "arm-outdated" }, Alarms("OLD", "arm-"));
             Assert.Equal(2, Notifications("old-arm"));
 
-            using (var c = _m.Monitor.Open())
+            using (var c = _fixture.Monitor.Open())
             {
                 var arm = c.Arms.Single(x => x.Thumbprint == "OLD");
                 arm.MachineVersion = MachineInfo.GetVersionNumber();
@@ -169,15 +169,15 @@ namespace Starfish.Monitor.Tests.Services
                     Times(1, new TopicSubscriptionMessage { ConnectionString = "sb", Topic = "t", Subscription = "s" }))
             }[key];
             var before = Notifications();
-            _m.Arm.Send(StarfishMessageType.ArmHeartbeatMessage, new ArmHeartbeatMessage());
+            _fixture.Arm.Send(StarfishMessageType.ArmHeartbeatMessage, new ArmHeartbeatMessage());
 
-            foreach (var x in messages.Item1) _m.Arm.Send(StarfishMessageType.ArmProbeMessage, x);
+            foreach (var x in messages.Item1) _fixture.Arm.Send(StarfishMessageType.ArmProbeMessage, x);
             Assert.True(WaitFor(() => Notifications() == before + 1));
-            Assert.Equal(new[] { key }, Alarms(_m.Arm.Thumbprint, key));
+            Assert.Equal(new[] { key }, Alarms(_fixture.Arm.Thumbprint, key));
 
-            foreach (var x in messages.Item2) _m.Arm.Send(StarfishMessageType.ArmProbeMessage, x);
+            foreach (var x in messages.Item2) _fixture.Arm.Send(StarfishMessageType.ArmProbeMessage, x);
             Assert.True(WaitFor(() => Notifications() == before + 2));
-            Assert.Empty(Alarms(_m.Arm.Thumbprint, key));
+            Assert.Empty(Alarms(_fixture.Arm.Thumbprint, key));
         }
 
         [Fact]
@@ -186,21 +186,21 @@ namespace Starfish.Monitor.Tests.Services
             var before = Notifications();
             foreach (var text in new[] { "Disk C is full", "Disk D is full", "Service crashed unexpectedly" })
             {
-                _m.Arm.Send(StarfishMessageType.ArmProbeMessage, new EventLogMessage { Log = "Application", Source = "App", Message = text, EntryCreated = DateTime.Now });
+                _fixture.Arm.Send(StarfishMessageType.ArmProbeMessage, new EventLogMessage { Log = "Application", Source = "App", Message = text, EntryCreated = DateTime.Now });
             }
 
             Assert.True(WaitFor(() => Notifications() == before + 2));
-            Assert.Equal(new[] { "event-log-error-App", "event-log-error-App" }, Alarms(_m.Arm.Thumbprint, "event-log"));
+            Assert.Equal(new[] { "event-log-error-App", "event-log-error-App" }, Alarms(_fixture.Arm.Thumbprint, "event-log"));
         }
 
         private int Notifications(string machine = null)
         {
-            using (var c = _m.Monitor.Open()) return c.Notifications.Count(x => machine == null || x.Subject.Contains(machine));
+            using (var c = _fixture.Monitor.Open()) return c.Notifications.Count(x => machine == null || x.Subject.Contains(machine));
         }
 
         private List<string> Alarms(string thumbprint, string keyStart)
         {
-            using (var c = _m.Monitor.Open())
+            using (var c = _fixture.Monitor.Open())
             {
                 return c.Alarms.Where(x => x.MachineThumbprint == thumbprint && x.Key.StartsWith(keyStart)).Select(x => x.Key).OrderBy(x => x).ToList();
             }

@@ -37,10 +37,10 @@ namespace Starfish.Monitor.Tests.Web
                 Timeout = TimeSpan.FromMinutes(30)
             };
 
-            var urls = new StartOptions();
-            urls.Urls.Add($"http://*:{KnownPorts.StarfishMonitorUI}");
-            urls.Urls.Add($"https://*:{KnownPorts.StarfishMonitorUIOverSSL}");
-            _webApp = WebApp.Start(urls, app => new WebAppStartup(container).Configure(app));
+            var options = new StartOptions();
+            options.Urls.Add($"http://*:{KnownPorts.StarfishMonitorUI}");
+            options.Urls.Add($"https://*:{KnownPorts.StarfishMonitorUIOverSSL}");
+            _webApp = WebApp.Start(options, app => new WebAppStartup(container).Configure(app));
         }
 
         public IContainer Container { get; }

@@ -25,19 +25,19 @@ namespace Starfish.Monitor.Tests.Web
     [Trait("Category", "Database")]
     public class WebApiTests : IClassFixture<MonitorWebApp>
     {
-        private const string Url = "Starfish.Monitor.Service.Entities.Configurations.Url.UrlConfiguration";
+        private const string UrlConfigurationType = "Starfish.Monitor.Service.Entities.Configurations.Url.UrlConfiguration";
         private static string _token;
         private readonly MonitorWebApp _web;
-        private readonly List<string> _bus = new List<string>();
+        private readonly List<string> _broadcasts = new List<string>();
 
         public WebApiTests(MonitorWebApp web)
         {
             _web = web;
             var bus = web.Container.Resolve<IInfoBus>();
-            bus.UpdateArmRequest += x => _bus.Add("update " + x);
-            bus.DisconnectArmRequest += x => _bus.Add("disconnect " + x);
-            bus.ArmChanged += x => _bus.Add("changed " + x.Thumbprint);
-            bus.AlarmConfigurationChanged += x => _bus.Add("configurations " + x.List.Count);
+            bus.UpdateArmRequest += x => _broadcasts.Add("update " + x);
+            bus.DisconnectArmRequest += x => _broadcasts.Add("disconnect " + x);
+            bus.ArmChanged += x => _broadcasts.Add("changed " + x.Thumbprint);
+            bus.AlarmConfigurationChanged += x => _broadcasts.Add("configurations " + x.List.Count);
         }
 
         private async Task<string> Send(HttpMethod method, string path, string json = null)
@@ -48,7 +48,7 @@ namespace Starfish.Monitor.Tests.Web
                 using (var c = _web.Database.Open())
                 {
                     // One hash iteration: the emulated run would take minutes per PBKDF2 of the default count.
-                    c.Users.Add(new User { Email = "api@example.com", HashedPassword = new PasswordHasher(24).GenerateHashValue("Secret1", 24, 1) });
+                    c.Users.Add(new User { Email = "api@example.com", HashedPassword = new PasswordHasher(PasswordHasher.DefaultDerivedKeyLength).GenerateHashValue("Secret1", PasswordHasher.DefaultSaltLength, 1) });
                     c.SaveChanges();
                 }
                 var token = await _web.Client.PostAsync("api/oauth/token", new FormUrlEncodedContent(new Dictionary<string, string>
@@ -112,7 +112,7 @@ namespace Starfish.Monitor.Tests.Web
             await Send(HttpMethod.Delete, "api/arm?thumbprint=A1");
 
             Assert.Equal(new[] { "web" }, Names((await Get("api/arm")).Single()["labels"]));
-            Assert.Equal(new[] { "changed A2", "changed A2", "changed A2", "changed A2", "update A2", "disconnect A1" }, _bus);
+            Assert.Equal(new[] { "changed A2", "changed A2", "changed A2", "changed A2", "update A2", "disconnect A1" }, _broadcasts);
         }
 
         [Fact]
@@ -123,15 +123,15 @@ namespace Starfish.Monitor.Tests.Web
             var processor = await Get("api/configuration/default?type=ProcessorHigh");
             Assert.EndsWith("ProcessorConfiguration", (string)processor["$type"]);
 
-            await Post("api/configuration", $"{{'$type':'{Url}','enabled':true,'urls':[{{'address':'http://localhost/a','interval':'00:01:00'}}]}}");
+            await Post("api/configuration", $"{{'$type':'{UrlConfigurationType}','enabled':true,'urls':[{{'address':'http://localhost/a','interval':'00:01:00'}}]}}");
             var all = await Get("api/configuration");
             Assert.Equal(defaults.Count() + 1, all.Count());
             Assert.Equal(defaults.Select(x => (int)x["id"]), all.Take(defaults.Count()).Select(x => (int)x["id"]));
             var id = (int)all.Last()["id"];
             var added = await Get("api/configuration?id=" + id);
-            Assert.Equal((Url, "http://localhost/a"), ((string)added["$type"], (string)added["urls"].Single()["address"]));
+            Assert.Equal((UrlConfigurationType, "http://localhost/a"), ((string)added["$type"], (string)added["urls"].Single()["address"]));
 
-            await Post("api/configuration", $"{{'$type':'{Url}','id':{id},'enabled':false,'urls':[{{'address':'http://localhost/b','interval':'00:02:00'}}]}}");
+            await Post("api/configuration", $"{{'$type':'{UrlConfigurationType}','id':{id},'enabled':false,'urls':[{{'address':'http://localhost/b','interval':'00:02:00'}}]}}");
             using (var c = _web.Database.Open())
             {
                 var saved = c.AlarmConfigurations.OfType<UrlConfiguration>().Single(x => x.Id == id);
@@ -159,7 +159,7 @@ namespace Starfish.Monitor.Tests.Web
             await Send(HttpMethod.Delete, "api/configuration?id=" + id);
             Assert.Equal(defaults.Select(x => (int)x["id"]), (await Get("api/configuration")).Select(x => (int)x["id"]));
             var count = defaults.Count();
-            Assert.Equal(Enumerable.Repeat(count + 1, 6).Append(count).Select(x => "configurations " + x), _bus);
+            Assert.Equal(Enumerable.Repeat(count + 1, 6).Append(count).Select(x => "configurations " + x), _broadcasts);
         }
 
         [Fact]

@@ -195,9 +195,9 @@ namespace Starfish.Tests.Communication
         [InlineData("GET\r\n\r\n", "HTTP/1.0 400 Bad Request", null)]
         public void PeerWithoutCertificate_IsBrowser(string request, string status, string body)
         {
-            StartServer(s => s.BrowserRequest += (q, response) =>
+            StartServer(s => s.BrowserRequest += (browserRequest, response) =>
             {
-                if (q.FileName == "/") response.Html("Browser page.");
+                if (browserRequest.FileName == "/") response.Html("Browser page.");
             });
 
             using (var tcp = new TcpClient("127.0.0.1", _port))
