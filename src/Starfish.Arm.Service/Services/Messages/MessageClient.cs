@@ -18,7 +18,7 @@ namespace Starfish.Arm.Service.Services.Messages
         private static readonly ILog _log = LogManager.GetLogger(typeof(MessageClient));
 
         private readonly ArmConfiguration _config;
-        private readonly IProbeSettingsService _probeSettings;
+        private readonly IProbeSettingsService _probeSettingsService;
         private readonly IInfoBus _bus;
 
         private TeltarioClient _client;
@@ -28,10 +28,10 @@ namespace Starfish.Arm.Service.Services.Messages
         private readonly IEnumerable<ITeltarioMessageHandler> _teltarioMessageHandlers;
         private readonly IEnumerable<IProbe> _probes;
 
-        public MessageClient(ArmConfiguration config, IProbeSettingsService probeSettings, IInfoBus bus, IEnumerable<ITeltarioMessageHandler> teltarioMessageHandlers, IEnumerable<IProbe> probes)
+        public MessageClient(ArmConfiguration config, IProbeSettingsService probeSettingsService, IInfoBus bus, IEnumerable<ITeltarioMessageHandler> teltarioMessageHandlers, IEnumerable<IProbe> probes)
         {
             _config = config;
-            _probeSettings = probeSettings;
+            _probeSettingsService = probeSettingsService;
             _bus = bus;
             _teltarioMessageHandlers = teltarioMessageHandlers;
             _probes = probes;
@@ -51,7 +51,7 @@ namespace Starfish.Arm.Service.Services.Messages
             _http = new SimpleHttpServer(KnownPorts.StarfishArmUI);
             _http.Start(Status);
 
-            _runner = new ProbeRunner(_client, _probes, _probeSettings);
+            _runner = new ProbeRunner(_client, _probes, _probeSettingsService);
             _runner.Start();
         }
 
